@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Linq;
+using Rhino.Geometry;
+using Grasshopper.Kernel;
+using Generalist;
+
+namespace Talmeren.CMP.GeneralCMPs
+{
+    public class ProjectCornersCMP : GH_Component
+    {
+        public ProjectCornersCMP():base("Project Corners", "ProjectCorners", "Computes the lines from projecting the corners of an environment until colliding with an obstacle", "Talmeren", "General") { }
+
+        protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager) {
+            pManager.AddGenericParameter("Environment", "E", "Environment to project corners from", GH_ParamAccess.item);
+        }
+
+        protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager) {
+            pManager.AddLineParameter("s-Lines", "s", "Lines from s partition", GH_ParamAccess.list);
+            pManager.AddLineParameter("o-Lines", "o", "Lines from o partition", GH_ParamAccess.list);
+
+            pManager.AddLineParameter("Thresholds", "T", "Lines joining reflex corners", GH_ParamAccess.list);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA) {
+            Environment env = null;
+
+            if (!DA.GetData(0, ref env)) 
+                return;
+
+            // Only the partition and threshold calls run here, and no outputs are set, so the
+            // three line outputs stay empty.
+            env.GetSPartition(1000000);
+            env.GetEnvironmentThresholds(out List<Corner> inflectionThreshold, out List<Corner> reflexThreshold);
+        }
+
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.General_ProjectCorners;
+        public override Guid ComponentGuid => new Guid("F2B71112-D93F-4003-B498-646D8D049ABD");
+
+        /// <summary>
+        /// Hidden from the toolbar; it stays loadable through its Guid.
+        /// </summary>
+        public override GH_Exposure Exposure => GH_Exposure.hidden;
+    }
+}
