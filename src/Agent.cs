@@ -1,5 +1,4 @@
 using Clipper2Lib;
-using Comuna;
 using Rhino;
 using Rhino.Geometry;
 using Grasshopper.Kernel.Types;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using NetTopologySuite.Features;
-using GH_IO.Types;
 using System.Text.Json;
 using System.Diagnostics;
 

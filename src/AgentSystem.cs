@@ -1,5 +1,4 @@
 using Clipper2Lib;
-using Comuna;
 using QuikGraph;
 using Rhino.Geometry;
 using System;
@@ -73,7 +72,7 @@ namespace Talmeren
                 // Start points are scaled into Clipper's integer space to match the environment
                 // polygons. A point on the boundary is rejected as well as one outside.
                 Point64 pt64 = new Point64(pt.X * Environment.PrecisionScaling, pt.Y * Environment.PrecisionScaling);
-                if (Util.IsPointInPaths(pt64, enviro.PolygonPaths) != PointInPolygonResult.IsInside)
+                if (Util.IsPointInPaths(pt64, enviro.PolygonPaths) != 1)
                 {
                     throw new Exception($"Agent start point '{pt}' is outside the Environment");
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.Extension;
 
 namespace Talmeren
 {
@@ -91,7 +90,7 @@ namespace Talmeren
         {
             get
             {
-                return Talmeren.Properties.Resources.Agent_AgentSystem;
+                return Talmeren.Resources.Agent_AgentSystem;
             }
         }
         public override Guid ComponentGuid

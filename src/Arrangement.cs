@@ -13,7 +13,6 @@ using QuikGraph.Algorithms.ConnectedComponents;
 using QuikGraph.Algorithms.Search;
 
 //QuikGraph
-using Rhino.DocObjects;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;

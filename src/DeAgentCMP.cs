@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.Extension;
 
 namespace Talmeren
 {
@@ -85,7 +84,7 @@ namespace Talmeren
         {
             get
             {
-                return Talmeren.Properties.Resources.Agent_DeconstructAgent;
+                return Talmeren.Resources.Agent_DeconstructAgent;
             }
         }
         public override Guid ComponentGuid

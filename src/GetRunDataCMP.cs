@@ -2,7 +2,6 @@ using System;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.Extension;
 
 namespace Talmeren
 {

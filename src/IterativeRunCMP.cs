@@ -2,7 +2,6 @@ using System;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.Extension;
 
 namespace Talmeren
 {
@@ -70,7 +69,7 @@ namespace Talmeren
         {
             get
             {
-                return Talmeren.Properties.Resources.Agent_IterativeRun;
+                return Talmeren.Resources.Agent_IterativeRun;
             }
         }
         public override Guid ComponentGuid

@@ -49,7 +49,7 @@ namespace Talmeren
         {
             SiteSegmentIndex = siteIndex;
             Cell = cell;
-            NTSCell = cell.PolylineToPolygon();
+            NTSCell = Util.PolylineToPolygon(cell);
 
             // Get the site parent of this polyline cell
             var siteSegment = enviro.Segments[siteIndex];

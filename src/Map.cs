@@ -4,7 +4,6 @@ using QuikGraph;
 
 using Rhino.Geometry;
 
-using Talmeren.Visuals;
 
 namespace Talmeren
 {

@@ -2,7 +2,6 @@ using Clipper2Lib;
 using QuikGraph;
 using QuikGraph.Algorithms;
 using QuikGraph.Algorithms.ConnectedComponents;
-using Rhino.FileIO;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;

@@ -729,7 +729,7 @@ namespace Talmeren
 
             // This starts at Step, so any unmatched DistanceType still weights every edge as 1.
             var weights = GetStep;
-            if (type == DistanceType.Step) weights = GetStep;
+            if (type == DistanceType.DiscreteSteps) weights = GetStep;
             else if (type == DistanceType.PhysicalDistance) weights = GetPhysicalDistance;
             else if (type == DistanceType.InBetweenDistance) weights = GetPhysicalDistanceOfMinumumInBetweenCount;
             DijkstraShortestPathAlgorithm<ISpace, SAccess> dijkstra = new DijkstraShortestPathAlgorithm<ISpace, SAccess>(this.SettingAccess, weights);
@@ -931,7 +931,7 @@ namespace Talmeren
             }
 
             var weights = GetStep;
-            if (distanceType == DistanceType.Step)
+            if (distanceType == DistanceType.DiscreteSteps)
                 weights = GetStep;
             else if (distanceType == DistanceType.PhysicalDistance)
                 weights = GetPhysicalDistance;

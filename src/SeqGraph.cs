@@ -292,8 +292,7 @@ namespace Talmeren
                 adj[u].Add(v);
             }
 
-            int[] matchTo = new int[n];
-            Array.Fill(matchTo, -1);
+            int[] matchTo = Enumerable.Repeat(-1, n).ToArray();
             int matching = 0;
 
             for (int u = 0; u < n; u++)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Z3;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
-using Rhino.UI;
 using QuikGraph;
 using QuikGraph.Algorithms;
 using QuikGraph.Algorithms.ConnectedComponents;
@@ -858,7 +856,7 @@ namespace Talmeren
                     edgeVars[(U, V)] = isUtoV;
 
                     // Logic: If dir is true, Rank[U] > Rank[V]. Else Rank[V] > Rank[U]
-                    solver.Add(ctx.MkITE(isUtoV, ctx.MkGt(ranks[U], ranks[V]), ctx.MkGt(ranks[V], ranks[U])));
+                    solver.Add((BoolExpr)ctx.MkITE(isUtoV, ctx.MkGt(ranks[U], ranks[V]), ctx.MkGt(ranks[V], ranks[U])));
 
                     // Logic: U is a parent of V if we chose U->V
                     parentVars[U].Add(isUtoV);

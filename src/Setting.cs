@@ -1,6 +1,5 @@
 using CsvHelper.Configuration.Attributes;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Geometry;
 using NetTopologySuite.Geometries;
 
 using Rhino;
@@ -9,7 +8,6 @@ using Rhino.Collections;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using Rhino.Geometry.Intersect;
-using Rhino.Plugins;
 using Talmeren;
 using System;
 using System.Collections.Concurrent;

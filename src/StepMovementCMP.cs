@@ -2,7 +2,6 @@ using System;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.Extension;
 
 namespace Talmeren
 {
@@ -44,7 +43,7 @@ namespace Talmeren
         {
             get
             {
-                return Talmeren.Properties.Resources.Agent_StepMovement;
+                return Talmeren.Resources.Agent_StepMovement;
             }
         }
         public override Guid ComponentGuid

@@ -3,15 +3,10 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Union;
+using Rhino;
 using Rhino.Collections;
-using Rhino.Commands;
-using Rhino.DocObjects;
-using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using Rhino.Input.Custom;
-using Rhino.Render;
-using Rhino.Render.ChangeQueue;
 using Rhino.Runtime;
 using QuikGraph;
 using QuikGraph.Algorithms;
@@ -488,12 +483,8 @@ namespace Talmeren
                 RedirectStandardError = true,
                 CreateNoWindow = true
             };
-            psi.ArgumentList.Add("-m");
-            psi.ArgumentList.Add("pip");
-            psi.ArgumentList.Add("install");
-            // Each item goes in ArgumentList as a separate argument, so a package name with spaces
-            // is passed without shell quoting.
-            psi.ArgumentList.Add(packageName ?? string.Empty);
+            // The package name is quoted, so a name with spaces stays one argument.
+            psi.Arguments = $"-m pip install \"{packageName ?? string.Empty}\"";
 
             using (Process process = new Process { StartInfo = psi })
             {

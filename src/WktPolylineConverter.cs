@@ -11,8 +11,6 @@ using Rhino.Collections;
 using Rhino;
 using Grasshopper;
 using Rhino.Geometry.Intersect;
-using Rhino.DocObjects;
-using Rhino.Collections.Fields;
 using QuikGraph;
 using QuikGraph.Algorithms;
 using QuikGraph.Algorithms.Observers;
@@ -65,7 +63,7 @@ namespace Talmeren
                     // If we have a number to parse...
                     if (i > currentNumberStart)
                     {
-                        if (double.TryParse(wktSpan.Slice(currentNumberStart, i - currentNumberStart),
+                        if (double.TryParse(wktSpan.Slice(currentNumberStart, i - currentNumberStart).ToString(),
                             NumberStyles.Float, CultureInfo.InvariantCulture, out double num))
                         {
                             // Numbers are paired as x then y. A trailing unpaired x, or a third

@@ -44,7 +44,7 @@ namespace Talmeren.CMP.Agent
             DA.SetData(0, output);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Agent_CastMovement;
+        protected override System.Drawing.Bitmap Icon => Resources.Agent_CastMovement;
         public override Guid ComponentGuid => new Guid("A211B03F-A902-4F01-90DA-5461D289F287");
 
         public override GH_Exposure Exposure => GH_Exposure.tertiary;

@@ -50,7 +50,7 @@ namespace Talmeren.CMP.Agent
             DA.SetData(0, output);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Agent_MaximumDiameterSelection;
+        protected override System.Drawing.Bitmap Icon => Resources.Agent_MaximumDiameterSelection;
 
         public override Guid ComponentGuid => new Guid("0B93A499-6E64-4F7A-97FC-D646D38563CF");
 

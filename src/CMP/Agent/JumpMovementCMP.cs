@@ -31,7 +31,7 @@ namespace Talmeren.CMP.Agent
             DA.SetData(0, output);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Agent_JumpMovement;
+        protected override System.Drawing.Bitmap Icon => Resources.Agent_JumpMovement;
         public override Guid ComponentGuid => new Guid("FF996DA2-F0BE-488B-87ED-30D8A71B2943");
 
         public override GH_Exposure Exposure => GH_Exposure.tertiary;

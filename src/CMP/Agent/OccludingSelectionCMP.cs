@@ -48,7 +48,7 @@ namespace Talmeren.CMP.Agent
             DA.SetData(0, output);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Agent_OccludingEdgeSelection;
+        protected override System.Drawing.Bitmap Icon => Resources.Agent_OccludingEdgeSelection;
         public override Guid ComponentGuid => new Guid("7527D2F5-D438-4A51-9189-F0B4EA6A6741");
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;

@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 
 using Rhino;
-using Rhino.Display;
 
 namespace Talmeren.CMP.AgentCMPs
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.CMP.GeneralCMPs.Properties;
 
 
 

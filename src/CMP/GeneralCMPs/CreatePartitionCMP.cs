@@ -4,7 +4,6 @@ using System.Drawing;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Talmeren.CMP.GeneralCMPs.Properties;
 
 namespace Talmeren.CMP.GeneralCMPs
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino;
-using Talmeren.CMP.GeneralCMPs.Properties;
 using Grasshopper.Kernel.Data;
 
 namespace Talmeren.CMP.GeneralCMPs

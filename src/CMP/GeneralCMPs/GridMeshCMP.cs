@@ -44,7 +44,7 @@ namespace Talmeren.CMP.GeneralCMPs
             DA.SetData(0, outMesh);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.General_GridMesh;
+        protected override System.Drawing.Bitmap Icon => Resources.General_GridMesh;
 
         public override Guid ComponentGuid => new Guid("48D8D72C-E04E-4060-99CB-BAA2A1A18A2E");
     }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.GUI.Gradient;
-using Rhino.Display;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Geometry.Delaunay;
 
 namespace Talmeren.CMP.GeneralCMPs
 {
@@ -171,7 +169,7 @@ namespace Talmeren.CMP.GeneralCMPs
         }
 
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.General_MeshGradient;
+        protected override System.Drawing.Bitmap Icon => Resources.General_MeshGradient;
 
         public override Guid ComponentGuid => new Guid("59BC6ECB-9775-4177-BB28-20D7E1EC9C34");
     }

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using Rhino.Geometry;
 using Grasshopper.Kernel;
-using Generalist;
 
 namespace Talmeren.CMP.GeneralCMPs
 {
@@ -35,7 +34,7 @@ namespace Talmeren.CMP.GeneralCMPs
             env.GetEnvironmentThresholds(out List<Corner> inflectionThreshold, out List<Corner> reflexThreshold);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.General_ProjectCorners;
+        protected override System.Drawing.Bitmap Icon => Resources.General_ProjectCorners;
         public override Guid ComponentGuid => new Guid("F2B71112-D93F-4003-B498-646D8D049ABD");
 
         /// <summary>

@@ -1,5 +1,4 @@
 using Grasshopper.Kernel;
-using Microsoft.Msagl.Drawing;
 using QuikGraph.Algorithms;
 using Rhino.Geometry;
 using System;
