@@ -38,7 +38,7 @@ namespace Talmeren
         private Polyline ParseWktFast(ReadOnlySpan<char> wktSpan)
         {
             // A simple parser for WKT coordinate lists.
-            // It splits by spaces, commas and closing parentheses.
+            // It splits by spaces, commas and parentheses.
             Polyline polyline = new Polyline(wktSpan.Length / 20); // Pre-allocate capacity
 
             int start = 0;
@@ -57,8 +57,8 @@ namespace Talmeren
             {
                 char currentChar = wktSpan[i];
 
-                // Check for delimiters: space, comma, or closing parenthesis
-                if (currentChar == ' ' || currentChar == ',' || currentChar == ')')
+                // Check for delimiters: space, comma, or either parenthesis
+                if (currentChar == ' ' || currentChar == ',' || currentChar == '(' || currentChar == ')')
                 {
                     // If we have a number to parse...
                     if (i > currentNumberStart)

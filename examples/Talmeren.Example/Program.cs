@@ -60,34 +60,30 @@ static class Program
 
         Console.WriteLine();
         Console.WriteLine($"Building ids: {string.Join(", ", Items(reader, 1))}");
-        List<object> buildings = Items(deBuilding, 0);
+        // Every list output puts iteration i on branch i, so walking the branches in order nests
+        // floors in buildings, units in floors and area elements in units.
+        List<object> buildings = Items(deBuilding, 0), floors = Items(deFloor, 0), units = Items(deUnit, 0);
+        int f = 0, u = 0, e = 0;
         for (int b = 0; b < buildings.Count; b++)
+        {
             Console.WriteLine($"Building {buildings[b]}: {Branch(deBuilding, 1, b).Count} floor(s)");
-        List<object> floors = Items(deFloor, 0);
-        for (int f = 0; f < floors.Count; f++)
-            Console.WriteLine($"  Floor {floors[f]}: {Branch(deFloor, 1, f).Count} unit(s)");
-        List<object> units = Items(deUnit, 0);
-        for (int u = 0; u < units.Count; u++)
-            Console.WriteLine($"    Unit {units[u] ?? "(none)"}: {Branch(deUnit, 1, u).Count} area(s), {Branch(deUnit, 2, u).Count} feature(s), " +
-                              $"{Branch(deUnit, 3, u).Count} opening(s), {Branch(deUnit, 4, u).Count} separator(s)");
-
-        Console.WriteLine("Area elements:");
-        for (int e = 0; e < Items(deElement, 0).Count; e++)
-        {
-            object Field(int j) => Items(deElement, j)[e];
-            Console.WriteLine($"  {Field(8),-8} apartment {Field(0)}, building {Field(1)}, plan {Field(2)}, floor {Field(3)}, unit {Field(4)}, " +
-                              $"area {Field(5)}, {Field(6)}, elevation {Field(10)}, height {Field(11)}, boundary {Describe(Field(9))}");
-        }
-
-        Console.WriteLine("Floor geometry:");
-        for (int f = 0; f < floors.Count; f++)
-        {
-            Console.WriteLine($"  Floor {floors[f]}:");
-            string[] names = { "outside boundary", "inside boundary", "obstacles" };
-            for (int j = 0; j < names.Length; j++)
+            for (int i = 0; i < Branch(deBuilding, 1, b).Count; i++, f++)
             {
-                List<object> curves = Branch(geometry, j, f);
-                Console.WriteLine($"    {names[j]}: {curves.Count} curve(s){(curves.Count > 0 ? ": " : "")}{string.Join("; ", curves.Select(Describe))}");
+                Console.WriteLine($"  Floor {floors[f]}: {Branch(deFloor, 1, f).Count} unit(s)");
+                string[] names = { "outside boundary", "inside boundary", "obstacles" };
+                for (int j = 0; j < names.Length; j++)
+                    Console.WriteLine($"    {names[j]}: {Branch(geometry, j, f).Count} curve(s) {string.Join("; ", Branch(geometry, j, f).Select(Describe))}");
+                for (int k = 0; k < Branch(deFloor, 1, f).Count; k++, u++)
+                {
+                    Console.WriteLine($"    Unit {units[u] ?? "(none)"}: {Branch(deUnit, 1, u).Count} area(s), {Branch(deUnit, 2, u).Count} feature(s), " +
+                                      $"{Branch(deUnit, 3, u).Count} opening(s), {Branch(deUnit, 4, u).Count} separator(s)");
+                    for (int a = 0; a < Branch(deUnit, 1, u).Count; a++, e++)
+                    {
+                        object Field(int j) => Items(deElement, j)[e];
+                        Console.WriteLine($"      {Field(7)} {Field(8)}: apartment {Field(0)}, building {Field(1)}, plan {Field(2)}, floor {Field(3)}, " +
+                                          $"unit {Field(4)}, area {Field(5)}, {Field(6)}, elevation {Field(10)}, height {Field(11)}, boundary {Describe(Field(9))}");
+                    }
+                }
             }
         }
         return 0;
@@ -104,12 +100,9 @@ static class Program
     /// <summary>The items of output branch i; a list output puts iteration i on its own branch.</summary>
     static List<object> Branch(GH_Component c, int output, int i) => c.Params.Output[output].VolatileData.Branches[i];
 
-    /// <summary>Vertex count and enclosed (shoelace) area of a polyline curve.</summary>
-    static string Describe(object curve)
-    {
-        if (!(curve is Curve c) || !c.TryGetPolyline(out Polyline p)) return "(no polyline)";
-        double a = 0;
-        for (int i = 0; i + 1 < p.Count; i++) a += p[i].X * p[i + 1].Y - p[i + 1].X * p[i].Y;
-        return $"{p.Count} vertices{(p.IsClosed ? $", area {Math.Abs(a) / 2:F2}" : ", open")}";
-    }
+    /// <summary>Vertex count and enclosed area of a polyline curve.</summary>
+    static string Describe(object curve) =>
+        curve is Curve c && c.TryGetPolyline(out Polyline p)
+            ? $"{p.Count} vertices" + (c.IsClosed ? $", area {AreaMassProperties.Compute(c).Area:F2}" : ", open")
+            : "(no polyline)";
 }

@@ -15,13 +15,7 @@ namespace Talmeren.Tests
 
         static Polyline Points(object curve) => ((Curve)curve).TryGetPolyline(out Polyline pl) ? pl : null;
 
-        static double Area(object curve)
-        {
-            Polyline p = Points(curve);
-            double a = 0;
-            for (int i = 0; i + 1 < p.Count; i++) a += p[i].X * p[i + 1].Y - p[i + 1].X * p[i].Y;
-            return Math.Round(Math.Abs(a) / 2, 2);
-        }
+        static double Area(object curve) => Math.Round(AreaMassProperties.Compute((Curve)curve).Area, 2);
 
         static List<object> Floors(object reader, int buildingId) =>
             Host.Solve(new DeconstructSwissDwellingBuildingCMP(), Host.Solve(new GetBuildingFromIDCMP(), reader, buildingId).Item(0)).Out(1);
