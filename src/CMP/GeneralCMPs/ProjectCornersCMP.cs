@@ -28,10 +28,10 @@ namespace Talmeren.CMP.GeneralCMPs
             if (!DA.GetData(0, ref env)) 
                 return;
 
-            // Only the partition and threshold calls run here, and no outputs are set, so the
-            // three line outputs stay empty.
-            env.GetSPartition(1000000);
-            env.GetEnvironmentThresholds(out List<Corner> inflectionThreshold, out List<Corner> reflexThreshold);
+            // o-Lines stays empty: the o-partition needs e-thresholds, which this component does
+            // not get.
+            DA.SetDataList(0, env.GetSPartition(1000000));
+            DA.SetDataList(2, env.GetEnvironmentThresholds(out List<Corner> inflectionThreshold, out List<Corner> reflexThreshold));
         }
 
         protected override System.Drawing.Bitmap Icon => Resources.General_ProjectCorners;
