@@ -379,7 +379,7 @@ namespace Talmeren
 
             // Move the layout to origin
             var diff = origin - verticesDictionary[Root];
-            foreach (int key in verticesDictionary.Keys)
+            foreach (int key in verticesDictionary.Keys.ToList())
                 verticesDictionary[key] = verticesDictionary[key] + diff;
 
             // Extract the curves

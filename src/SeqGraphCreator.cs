@@ -105,6 +105,18 @@ namespace Talmeren
             }
         }
 
+        /// <summary>
+        /// As the four-argument constructor, then turns the source/target label pairs into
+        /// ReachableVertexPairs and the setting labels into VertexLabelDic.
+        /// </summary>
+        public SeqGraphCreator(MedialAxis MA, List<Point3d> entrances, List<Point3d> settingPositions, List<string> settingLabels, List<string> sourceLabels, List<string> targetLabels)
+            : this(MA, entrances, settingPositions, settingLabels)
+        {
+            var (pairs, labels) = ProcessReachRules(MA, settingPositions, settingLabels, sourceLabels, targetLabels);
+            ReachableVertexPairs.AddRange(pairs);
+            foreach (var pair in labels) VertexLabelDic.Add(pair.Key, pair.Value);
+        }
+
 
 
 
@@ -880,9 +892,9 @@ namespace Talmeren
 
                 //Solve and Extract
                 int count = 0;
-                // maxSolutions of 0 or less returns an empty list. The loop also stops early once
-                // no further orientation exists.
-                while (solver.Check() == Status.SATISFIABLE && count < maxSolutions)
+                // maxSolutions of -1 means no limit; 0 or less otherwise returns an empty list. The
+                // loop also stops early once no further orientation exists.
+                while (solver.Check() == Status.SATISFIABLE && (maxSolutions == -1 || count < maxSolutions))
                 {
                     count++;
                     var blockingClauses = new List<BoolExpr>();
@@ -925,7 +937,7 @@ namespace Talmeren
 
                     // SeqGraph is built inside the Z3 context, but it holds only QuikGraph data.
                     // So it stays valid after the context is disposed.
-                    SeqGraph graph = new SeqGraph(this.Root, newGraph, null);
+                    SeqGraph graph = new SeqGraph(this.Root, newGraph, VertexLabelDic);
                     solutions.Add(graph);
 
                 }

@@ -33,10 +33,11 @@ namespace Talmeren.MA
         /// <param name="condConvexLine"> Boolean; condense convex line parts into single vertices </param>
         public CondensedMedialAxis(MedialAxis medialAxis, bool condConcave, bool condConvexConvex, bool condConvexLine) : base(medialAxis)
         {
-            // Concave parts are condensed first. Each pass rebuilds Graph, so the convex-convex
-            // pass runs on the already condensed graph.
-            CondenseByPartType<ConcavePart>();
-            CondenseByPartType<ConvexConvexPart>();
+            // Concave parts are condensed first. Each pass rebuilds Graph, so later passes run on
+            // the already condensed graph.
+            if (condConcave) CondenseByPartType<ConcavePart>();
+            if (condConvexConvex) CondenseByPartType<ConvexConvexPart>();
+            if (condConvexLine) CondenseByPartType<ConvexLinePart>();
         }
 
         // UF Methods
@@ -78,6 +79,9 @@ namespace Talmeren.MA
                 ParentMap[childRoot] = parentId;
                 ChildrenMap[parentId].Add(childRoot);
             }
+            // The cluster stands for parts of one type, so later passes and callers find it as
+            // its first member's part.
+            VertexPartDic[parentId] = VertexPartDic[children[0]];
 
             return parentId;
         }

@@ -1,6 +1,7 @@
 using System;
 using Rhino.Geometry;
 using Grasshopper.Kernel;
+using Talmeren.MA;
 
 namespace Talmeren.CMP.MedialAxisCMPs
 {
@@ -11,7 +12,7 @@ namespace Talmeren.CMP.MedialAxisCMPs
     public class CondenseMACMP : GH_Component
     {
         public CondenseMACMP()
-            : base("Condense Medial Axis", "CondenseMA", "Description", "Category", "Subcategory")
+            : base("Condense Medial Axis", "CondenseMA", "Condenses adjacent parts of a medial axis into single vertices by part type", "Talmeren", "MedialAxis")
         {
         }
 
@@ -32,6 +33,14 @@ namespace Talmeren.CMP.MedialAxisCMPs
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
+            MedialAxis medialAxis = null;
+            bool condConcave = false, condConvexConvex = false, condConvexLine = false;
+            if (!DA.GetData(0, ref medialAxis)) return;
+            if (!DA.GetData(1, ref condConcave)) return;
+            if (!DA.GetData(2, ref condConvexConvex)) return;
+            if (!DA.GetData(3, ref condConvexLine)) return;
+
+            DA.SetData(0, new CondensedMedialAxis(medialAxis, condConcave, condConvexConvex, condConvexLine));
         }
 
         protected override System.Drawing.Bitmap Icon => null;

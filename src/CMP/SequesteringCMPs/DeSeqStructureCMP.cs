@@ -37,8 +37,8 @@ namespace Talmeren.CMP.SequesteringCMPs
             DA.SetData(0, sqStr.Root);
             // Values and Keys of the same dictionary are enumerated in matching order, so entry i
             // of output 1 pairs with entry i of output 2.
-            DA.SetDataList(1, sqStr.VertexRanks.Values);
-            DA.SetDataList(2, sqStr.VertexRanks.Keys);
+            DA.SetDataList(1, sqStr.VertexRanks.Keys);
+            DA.SetDataList(2, sqStr.VertexRanks.Values);
             // The leaves are collected starting from the graph's own root vertex.
             DA.SetDataList(3, sqStr.GetLeaves(sqStr.Root));
             // Maximum breadth is the node count of the rank that holds the most nodes.
