@@ -49,9 +49,9 @@ namespace Talmeren
             DA.SetData(1, threshold.ValidationCount);
             DA.SetData(2, threshold.MeanPotency);
             DA.SetDataList(3, threshold.TIsovists);
-            // Thresholds feeds the "Isovists Visible Depth" output, one entry per isovist in
-            // TIsovists, and fills the list output with SetDataList.
-            DA.SetDataList(4, threshold.Thresholds);
+            // The depth of each matching threshold feeds the "Isovists Visible Depth" output, one
+            // entry per isovist in TIsovists.
+            DA.SetDataList(4, threshold.Thresholds.ConvertAll(t => t.Depth));
             DA.SetData(5, threshold.ValidationAreaMesh);
             // The face indices refer to the faces of the validation area mesh sent to output 5.
             DA.SetDataList(6, threshold.ValidFaceIndices);

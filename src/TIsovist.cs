@@ -122,7 +122,7 @@ namespace Talmeren
                         // Once a threshold is found, every counter is reset, because the pool has
                         // changed and points passed over earlier may now pair with a new
                         // neighbour.
-                        foreach (var p in visited)
+                        foreach (var p in visited.ToList())
                             visited[p.Key] = 0;
                     }
                     else

@@ -52,9 +52,9 @@ namespace Talmeren.CMP.IsovistCMPs
             List<int> edgeSource = new List<int>();
             List<int> edgeTarget = new List<int>();
 
-            // Sources and targets are read from the graph edges, and the code does not check that
-            // they are in the same order as GetEdgeLines.
-            foreach (var edge in map.EThreshGraph.Edges)
+            // Sources and targets are read from the weighted edges in the order GetEdgeLines uses,
+            // so source i, target i, line i and weight i describe one edge.
+            foreach (var edge in map.OverlapEdgeWeights.Keys)
             {
                 // Edge endpoints are integer vertices, used as indices into the E-Thresholds list.
                 edgeSource.Add(edge.Source);
