@@ -30,6 +30,7 @@ namespace Talmeren
         public List<ITarget> SelectedTargets { get; set; } = new List<ITarget>();
         public Paths64 SeenPolygon { get; set; }
         public double SeenArea { get; set; }
+        public double SeenWallLength { get; set; }
         public double PrecisionScaling { get; }
         public int PrimarySelectionCount { get; set; } = 0;
         public int SecondarySelectionCount { get; set; } = 0;
@@ -146,6 +147,13 @@ namespace Talmeren
             // divided by the square of the scale. For example, with a scale of 1000, 2,000,000
             // scaled units² is 2 units².
             this.SeenArea = area / (enviro.PrecisionScaling * enviro.PrecisionScaling);
+            // The seen wall length is the part of the seen region's outline that lies on the
+            // environment's walls, obstacles included, as TotalPerimeter counts them.
+            this.SeenWallLength = 0;
+            foreach (Polyline pl in Util.ClipperPathsToPolylines(this.SeenPolygon, enviro.PrecisionScaling))
+                foreach (Line seg in pl.GetSegments())
+                    if (enviro.Segments.Any(w => w.ClosestPoint(seg.PointAt(0.5), true).DistanceTo(seg.PointAt(0.5)) <= enviro.LengthTol * 2))
+                        this.SeenWallLength += seg.Length;
         }
         private void UpdateAreaVisionNTS(TIsovist tIso)
         {

@@ -12,7 +12,7 @@ namespace Talmeren
     {
         public bool ThresholdXWeight { get; } = true;
 
-        public AxialSelection(SelectionType selectionType, bool threshXweight) : base(selectionType)
+        public AxialSelection(SelectionType selectionType, bool threshXweight) : base(selectionType, 1.0)
         {
             ThresholdXWeight = threshXweight;
         }

@@ -72,7 +72,7 @@ namespace Talmeren.CMP.AgentCMPs.PersistenceCMPs
     }
 
     /// <summary>
-    /// Component with a step-count input that neither reads it nor sets any output.
+    /// Emits a StepPersistence object built from its step-count input.
     /// </summary>
     public class StepPersistenceCMP : GH_Component
     {
@@ -94,8 +94,7 @@ namespace Talmeren.CMP.AgentCMPs.PersistenceCMPs
         /// </summary>
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            // The input defaults to 5 steps and is optional. SolveInstance never reads it, so the
-            // value has no effect on the output.
+            // The input defaults to 5 steps and is optional.
             pManager.AddIntegerParameter("Step Count", "S", "The number of steps", GH_ParamAccess.item, 5);
 
             pManager[0].Optional = true;
@@ -116,7 +115,10 @@ namespace Talmeren.CMP.AgentCMPs.PersistenceCMPs
         /// to store data in output parameters.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-           
+            int steps = 5;
+            DA.GetData(0, ref steps);
+            StepPersistence ps = new StepPersistence(steps);
+            DA.SetData(0, ps);
         }
 
         /// <summary>
