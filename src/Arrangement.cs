@@ -1132,7 +1132,7 @@ namespace Talmeren
 
             // Shift to origin
             Vector3d moveVec = origin - result[this.Root];
-            foreach (var pair in result)
+            foreach (var pair in result.ToList())
             {
                 result[pair.Key] = pair.Value + moveVec;
             }
