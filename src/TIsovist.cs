@@ -41,11 +41,13 @@ namespace Talmeren
         {
             this.Isovist = isovist;
             // The order matters. Depth needs the thresholds; the inner area and local boundaries
-            // need depth; distributedness uses only depth-1 thresholds.
+            // need depth; the power needs the local boundary areas; distributedness uses only
+            // depth-1 thresholds.
             AssignThresholds(enviro, enviro.LengthTol, enviro.AngleTol);
             AssignThresholdDepth();
             AssignInnerArea();
             AssignThresholdLocalBoundaries();
+            AssignThresholdPower();
             AssignDistributedness(false);
         }
 
@@ -364,9 +366,9 @@ namespace Talmeren
             {
                 if (t.Depth == 1)
                 {
-                    // Keyed by left point. Add throws if two depth-1 thresholds share the same
-                    // left occluding point.
-                    thresholdFirstOccIx.Add(t.LeftOccludingPt, t);
+                    // Keyed by right point. Add throws if two depth-1 thresholds share the same
+                    // right occluding point.
+                    thresholdFirstOccIx.Add(t.RightOccludingPt, t);
                 }
             }
             //if circle isovist (no thresholds)
@@ -379,21 +381,22 @@ namespace Talmeren
             else
             {
                 Threshold startPt = thresholdFirstOccIx.FirstOrDefault().Value;
-                Polyline crnt = new Polyline() { startPt.LeftOccludingPt.Pos, startPt.RightOccludingPt.Pos };
+                Polyline crnt = new Polyline() { startPt.RightOccludingPt.Pos, startPt.LeftOccludingPt.Pos };
                 // Relies on each IsoPoint.Index matching its position in Isovist.IsoPoints,
                 // because the index is used to step through that list.
-                int it = startPt.RightOccludingPt.Index + 1;
+                int it = startPt.LeftOccludingPt.Index + 1;
                 int cntr = 0;
                 bool success = false;
-                // Walks around the boundary from the first threshold's right point. At every
-                // depth-1 threshold it jumps across from left point to right point, so the polygon
-                // excludes the space behind each opening. It ends on returning to the start's left
-                // point; after 9999 steps it throws.
+                // Iso points run counter-clockwise, so a threshold's left point comes after its
+                // right point. Walks around the boundary from the first threshold's left point. At
+                // every depth-1 threshold it jumps across from right point to left point, so the
+                // polygon excludes the space behind each opening. It ends on returning to the
+                // start's right point; after 9999 steps it throws.
                 while (cntr < 9999)
                 {
                     cntr++;
                     it = it % this.Isovist.IsoPoints.Count;
-                    if (it == startPt.LeftOccludingPt.Index)
+                    if (it == startPt.RightOccludingPt.Index)
                     {
                         success = true;
                         break;
@@ -401,9 +404,9 @@ namespace Talmeren
                     IsoPoint ptIso = this.Isovist.IsoPoints[it];
                     if (thresholdFirstOccIx.TryGetValue(ptIso, out Threshold thr))
                     {
-                        crnt.Add(thr.LeftOccludingPt.Pos);
                         crnt.Add(thr.RightOccludingPt.Pos);
-                        it = thr.RightOccludingPt.Index + 1;
+                        crnt.Add(thr.LeftOccludingPt.Pos);
+                        it = thr.LeftOccludingPt.Index + 1;
                     }
                     else
                     {
@@ -446,10 +449,11 @@ namespace Talmeren
             for (int i = 0; i < this.Thresholds.Count; i++)
             {
                 Threshold crntT = this.Thresholds[i];
-                Polyline crnt = new Polyline() { crntT.LeftOccludingPt.Pos };
-                // Walks the boundary from this threshold's left point until its right point. The
-                // region enclosed with the threshold line is the space visible through it.
-                int it = crntT.LeftOccludingPt.Index + 1;
+                Polyline crnt = new Polyline() { crntT.RightOccludingPt.Pos };
+                // Iso points run counter-clockwise, so the walk goes from this threshold's right
+                // point until its left point. The region enclosed with the threshold line is the
+                // space visible through it.
+                int it = crntT.RightOccludingPt.Index + 1;
                 int cntr = 0;
                 bool success = false;
                 while (cntr < 9999)
@@ -458,8 +462,8 @@ namespace Talmeren
                     it = it % this.Isovist.IsoPoints.Count;
                     IsoPoint ptIso = isoPts[it];
 
-                    // if current iso point is also the right occluding point
-                    if (ptIso.Index == crntT.RightOccludingPt.Index)
+                    // if current iso point is also the left occluding point
+                    if (ptIso.Index == crntT.LeftOccludingPt.Index)
                     {
                         crnt.Add(ptIso.Pos);
                         success = true;

@@ -809,6 +809,11 @@ namespace Rhino.Geometry.Collections
 
         internal MeshVertexColorList(Mesh mesh) { Mesh = mesh; }
 
+        public int Count => Items.Count;
+
+        /// <summary>The colour of vertex index.</summary>
+        public Color this[int index] => Items[index];
+
         public void Clear() => Items.Clear();
 
         /// <summary>Adds a colour and returns its index.</summary>
