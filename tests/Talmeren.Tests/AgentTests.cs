@@ -22,18 +22,11 @@ namespace Talmeren.Tests
     {
         private static readonly object[] Starts = { new Point3d(2, 1, 0), new Point3d(7, 3, 0) };
 
-        private static PolylineCurve Poly(params double[] xy)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < xy.Length; i += 2) pl.Add(new Point3d(xy[i], xy[i + 1], 0));
-            pl.Add(pl[0]);
-            return pl.ToPolylineCurve();
-        }
 
         private static Environment Env(PolylineCurve bound, params object[] obstacles) =>
             (Environment)Host.Solve(new EnvironmentCMP(), null, bound, obstacles.Length == 0 ? null : obstacles, 3).Item(0);
 
-        private static Environment TwoRooms() => Env(Poly(0, 0, 4, 0, 4, 1.5, 5, 1.5, 5, 0, 9, 0, 9, 4, 5, 4, 5, 2.5, 4, 2.5, 4, 4, 0, 4));
+        private static Environment TwoRooms() => Env(Host.Poly(0, 0, 4, 0, 4, 1.5, 5, 1.5, 5, 0, 9, 0, 9, 4, 5, 4, 5, 2.5, 4, 2.5, 4, 4, 0, 4));
 
         // Two agents; after the start points come primary and secondary selection, movement,
         // termination, persistence and track vision; the seed is fixed at 7.
@@ -170,7 +163,7 @@ namespace Talmeren.Tests
 
             // A 10 x 6 room around a 2 x 2 obstacle at [4,6] x [2,4]: walls 40. From (1,1) the
             // walls seen are 10 + 2.8 + 6 + 6 of the room and 2 + 2 of the obstacle: 28.8.
-            var env = Env(Poly(0, 0, 10, 0, 10, 6, 0, 6), Poly(4, 2, 6, 2, 6, 4, 4, 4));
+            var env = Env(Host.Poly(0, 0, 10, 0, 10, 6, 0, 6), Host.Poly(4, 2, 6, 2, 6, 4, 4, 4));
             var sys = (AgentSystem)SystemCMP(env, new object[] { new Point3d(1, 1, 0) }, null, null, null, Make(new IterationTerminationCMP(), 1), null, true).Item(0);
             var agent = (Agent)Batch(sys, 5).Out(1)[0];
             Assert.Equal(40, env.TotalPerimeter, 6);

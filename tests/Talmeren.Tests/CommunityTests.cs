@@ -14,17 +14,10 @@ namespace Talmeren.Tests
     /// </summary>
     public class CommunityTests
     {
-        private static PolylineCurve Poly(params double[] xy)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < xy.Length; i += 2) pl.Add(new Point3d(xy[i], xy[i + 1], 0));
-            pl.Add(pl[0]);
-            return pl.ToPolylineCurve();
-        }
 
-        private static readonly PolylineCurve ThreeRooms = Poly(0, 0, 6, 0, 6, 2.5, 7, 2.5, 7, 0, 13, 0, 13, 2.5, 14, 2.5, 14, 0,
+        private static readonly PolylineCurve ThreeRooms = Host.Poly(0, 0, 6, 0, 6, 2.5, 7, 2.5, 7, 0, 13, 0, 13, 2.5, 14, 2.5, 14, 0,
             20, 0, 20, 6, 14, 6, 14, 3.5, 13, 3.5, 13, 6, 7, 6, 7, 3.5, 6, 3.5, 6, 6, 0, 6);
-        private static readonly PolylineCurve TwoRooms = Poly(0, 0, 6, 0, 6, 2.5, 7, 2.5, 7, 0, 13, 0, 13, 6, 7, 6, 7, 3.5, 6, 3.5, 6, 6, 0, 6);
+        private static readonly PolylineCurve TwoRooms = Host.Poly(0, 0, 6, 0, 6, 2.5, 7, 2.5, 7, 0, 13, 0, 13, 6, 7, 6, 7, 3.5, 6, 3.5, 6, 6, 0, 6);
 
         // Environment (precision 3 decimals = scaling 1000), grid mesh, grid isovist, grid threshold isovist.
         private static (Mesh grid, GH_Component gti) Chain(PolylineCurve bound)

@@ -1,5 +1,6 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
+using Rhino.Geometry;
 
 namespace Talmeren.Tests
 {
@@ -35,6 +36,15 @@ namespace Talmeren.Tests
 
         /// <summary>The single item of output j.</summary>
         public static object Item(this GH_Component c, int j) => c.Out(j).Single();
+
+        /// <summary>A closed polyline curve in the XY plane through the points (x0, y0, x1, y1, ...).</summary>
+        public static PolylineCurve Poly(params double[] xy)
+        {
+            var pl = new Polyline();
+            for (int i = 0; i < xy.Length; i += 2) pl.Add(new Point3d(xy[i], xy[i + 1], 0));
+            pl.Add(pl[0]);
+            return pl.ToPolylineCurve();
+        }
 
         public static IList<string> Errors(this GH_Component c) => c.RuntimeMessages(GH_RuntimeMessageLevel.Error);
     }

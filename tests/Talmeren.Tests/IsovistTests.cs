@@ -14,15 +14,8 @@ namespace Talmeren.Tests
     /// </summary>
     public class IsovistTests
     {
-        private static PolylineCurve Poly(params double[] xy)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < xy.Length; i += 2) pl.Add(new Point3d(xy[i], xy[i + 1], 0));
-            pl.Add(pl[0]);
-            return pl.ToPolylineCurve();
-        }
 
-        private static PolylineCurve Rect(double x0, double y0, double x1, double y1) => Poly(x0, y0, x1, y0, x1, y1, x0, y1);
+        private static PolylineCurve Rect(double x0, double y0, double x1, double y1) => Host.Poly(x0, y0, x1, y0, x1, y1, x0, y1);
 
         // Precision Scaling is a count of decimals: 3 gives the scale factor 1000.
         private static Environment Env(PolylineCurve bound, params PolylineCurve[] obstacles) =>
@@ -31,7 +24,7 @@ namespace Talmeren.Tests
         private static Environment RoomWithObstacle() => Env(Rect(0, 0, 10, 6), Rect(4, 2, 6, 4));
 
         // L: 6 x 6 minus the 4 x 4 square [2,6] x [2,6]; reflex corner at (2,2).
-        private static PolylineCurve LShape() => Poly(0, 0, 6, 0, 6, 2, 2, 2, 2, 6, 0, 6);
+        private static PolylineCurve LShape() => Host.Poly(0, 0, 6, 0, 6, 2, 2, 2, 2, 6, 0, 6);
 
         // Obstacles [4,5] x [0.5,2.5] and [4,5] x [3.5,5.5] leave a doorway x = 5, y in [2.5, 3.5]
         // as seen from (1,3).
@@ -62,7 +55,7 @@ namespace Talmeren.Tests
         public void Environment_LRoom_MergesColinearPointAndMakesTheReflexCornerConvex()
         {
             // (3,0) lies on the bottom wall and is merged away.
-            var e = Host.Solve(new EnvironmentCMP(), null, Poly(0, 0, 3, 0, 6, 0, 6, 2, 2, 2, 2, 6, 0, 6), null, 3);
+            var e = Host.Solve(new EnvironmentCMP(), null, Host.Poly(0, 0, 3, 0, 6, 0, 6, 2, 2, 2, 2, 6, 0, 6), null, 3);
             Assert.Equal(20.0, (double)e.Item(6), 9);
             Assert.True(((Curve)e.Item(2)).TryGetPolyline(out var bound));
             Assert.Equal(7, bound.Count);

@@ -16,13 +16,6 @@ namespace Talmeren.Tests
     {
         static readonly double P = 8 - Math.Sqrt(32);
 
-        static PolylineCurve Pl(params double[] xy)
-        {
-            var pts = new List<Point3d>();
-            for (int i = 0; i < xy.Length; i += 2) pts.Add(new Point3d(xy[i], xy[i + 1], 0));
-            pts.Add(pts[0]);
-            return new Polyline(pts).ToPolylineCurve();
-        }
 
         /// <summary>The plan through Environment, then Medial Axis from cells given with the wall (or corner) each belongs to.</summary>
         static (object env, GH_Component ma) Plan(PolylineCurve bound, params (double[] cell, double[] site)[] cells)
@@ -33,17 +26,17 @@ namespace Talmeren.Tests
                 (l.From == new Point3d(s[0], s[1], 0) && l.To == new Point3d(s[2], s[3], 0)) ||
                 (l.To == new Point3d(s[0], s[1], 0) && l.From == new Point3d(s[2], s[3], 0)));
             var ma = Host.Solve(new MedialAxisCMP(), envCmp.Item(0),
-                cells.Select(c => (object)Pl(c.cell)).ToArray(), cells.Select(c => (object)Site(c.site)).ToArray());
+                cells.Select(c => (object)Host.Poly(c.cell)).ToArray(), cells.Select(c => (object)Site(c.site)).ToArray());
             return (envCmp.Item(0), ma);
         }
 
-        static GH_Component Rectangle() => Plan(Pl(0, 0, 10, 0, 10, 6, 0, 6),
+        static GH_Component Rectangle() => Plan(Host.Poly(0, 0, 10, 0, 10, 6, 0, 6),
             (new double[] { 0, 0, 10, 0, 7, 3, 3, 3 }, new double[] { 0, 0, 10, 0 }),
             (new double[] { 10, 0, 10, 6, 7, 3 }, new double[] { 10, 0, 10, 6 }),
             (new double[] { 10, 6, 0, 6, 3, 3, 7, 3 }, new double[] { 10, 6, 0, 6 }),
             (new double[] { 0, 6, 0, 0, 3, 3 }, new double[] { 0, 6, 0, 0 })).ma;
 
-        static GH_Component LShape() => Plan(Pl(0, 0, 10, 0, 10, 4, 4, 4, 4, 10, 0, 10),
+        static GH_Component LShape() => Plan(Host.Poly(0, 0, 10, 0, 10, 4, 4, 4, 4, 10, 0, 10),
             (new double[] { 0, 0, 10, 0, 8, 2, 4, 2, P, P }, new double[] { 0, 0, 10, 0 }),
             (new double[] { 10, 0, 10, 4, 8, 2 }, new double[] { 10, 0, 10, 4 }),
             (new double[] { 10, 4, 4, 4, 4, 2, 8, 2 }, new double[] { 10, 4, 4, 4 }),
@@ -67,7 +60,7 @@ namespace Talmeren.Tests
         [Fact]
         public void J9_SegmentVoronoi_FindsItsScript_AndEndsAtTheEngineWarning()
         {
-            var env = Host.Solve(new EnvironmentCMP(), null, Pl(0, 0, 10, 0, 10, 6, 0, 6), null, 0);
+            var env = Host.Solve(new EnvironmentCMP(), null, Host.Poly(0, 0, 10, 0, 10, 6, 0, 6), null, 0);
             var sv = Host.Solve(new SegmentVoronoiCMP(), (object)env.Out(5).ToArray());
             Assert.Empty(sv.Errors());
             Assert.Contains(sv.RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("Python 3 Engine"));

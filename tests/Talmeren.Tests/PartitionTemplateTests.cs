@@ -23,13 +23,6 @@ namespace Talmeren.Tests
             Instances.ActiveCanvas = _canvas;
         }
 
-        private static PolylineCurve Poly(params double[] xy)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < xy.Length; i += 2) pl.Add(new Point3d(xy[i], xy[i + 1], 0));
-            pl.Add(pl[0]);
-            return new PolylineCurve(pl);
-        }
 
         private static Curve Seg(double x0, double y0, double x1, double y1) =>
             new LineCurve(new Line(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)));
@@ -39,7 +32,7 @@ namespace Talmeren.Tests
 
         /// <summary>L-shaped room (legs 10 × 4 and 4 × 10) with a 2 × 2 obstacle in its corner square.</summary>
         private static Environment LRoom() =>
-            Env(Poly(0, 0, 10, 0, 10, 4, 4, 4, 4, 10, 0, 10), Poly(1, 1, 3, 1, 3, 3, 1, 3));
+            Env(Host.Poly(0, 0, 10, 0, 10, 4, 4, 4, 4, 10, 0, 10), Host.Poly(1, 1, 3, 1, 3, 3, 1, 3));
 
         private static double SignedArea(object curve)
         {
@@ -70,7 +63,7 @@ namespace Talmeren.Tests
         [Fact]
         public void SplitterEndTouchesTheWallOnlyWithinTheDocumentTolerance()
         {
-            var rect = Env(Poly(0, 0, 10, 0, 10, 4, 0, 4));
+            var rect = Env(Host.Poly(0, 0, 10, 0, 10, 4, 0, 4));
 
             // Ends 0.0004 off the walls (tolerance 0.001): two regions, one adjacency.
             var part = Host.Solve(new CreatePartitionCMP(), rect, new object[] { Seg(6, 0.0004, 6, 3.9996) });

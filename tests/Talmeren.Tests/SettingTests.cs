@@ -7,22 +7,15 @@ namespace Talmeren.Tests
 {
     public class SettingTests
     {
-        private static PolylineCurve Poly(params double[] xy)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < xy.Length; i += 2) pl.Add(new Point3d(xy[i], xy[i + 1], 0));
-            pl.Add(pl[0]);
-            return pl.ToPolylineCurve();
-        }
 
-        private static PolylineCurve Rect(double x0, double y0, double x1, double y1) => Poly(x0, y0, x1, y0, x1, y1, x0, y1);
+        private static PolylineCurve Rect(double x0, double y0, double x1, double y1) => Host.Poly(x0, y0, x1, y0, x1, y1, x0, y1);
 
         private static LineCurve Ln(double x0, double y0, double x1, double y1) => new LineCurve(new Line(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)));
 
         // Plan 10 x 8: corridor y 0..2 (the root), a wall band y 2..3 with doors at x 1..2 (room A)
         // and x 5..6 (room B), rooms y 3..8: A x 0..3, a full wall x 3..4, B x 4..8, C x 8..10 open
         // to B (no wall between B and C). Lines: corridor->A, corridor->B, B->C.
-        private static readonly PolylineCurve FreeSpace = Poly(0, 0, 10, 0, 10, 2, 6, 2, 6, 3, 10, 3, 10, 8, 4, 8, 4, 3, 5, 3, 5, 2,
+        private static readonly PolylineCurve FreeSpace = Host.Poly(0, 0, 10, 0, 10, 2, 6, 2, 6, 3, 10, 3, 10, 8, 4, 8, 4, 3, 5, 3, 5, 2,
                                                               2, 2, 2, 3, 3, 3, 3, 8, 0, 8, 0, 3, 1, 3, 1, 2, 0, 2);
 
         private static Setting Root() => (Setting)Host.Solve(new RootSettingCMP(), Rect(0, 0, 10, 2)).Item(0);
