@@ -20,7 +20,7 @@ namespace Comuna
 
         public uint Source { get; }
         public uint Target { get; }
-        public double Weight { get; }
+        internal double Weight { get; }
     }
 
     /// <summary>An undirected graph of uint vertices and weighted connections (parallel edges allowed).</summary>

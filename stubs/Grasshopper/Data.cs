@@ -2,7 +2,6 @@
 // here. Written from the plug-in's callers and host-api.md; not Grasshopper's own source.
 // This file: data paths, trees (GH_Structure, DataTree) and the GH_Goo wrappers.
 using System.Collections;
-using System.Globalization;
 using Grasshopper.Kernel.Data;
 
 namespace Grasshopper.Kernel.Data
@@ -12,15 +11,11 @@ namespace Grasshopper.Kernel.Data
     {
         public GH_Path(params int[] indices) { Indices = (int[])(indices ?? new int[0]).Clone(); }
 
-        public int[] Indices { get; }
-        public int Length => Indices.Length;
+        internal int[] Indices { get; }
 
         public bool Equals(GH_Path other) => other is not null && Indices.SequenceEqual(other.Indices);
         public override bool Equals(object obj) => Equals(obj as GH_Path);
         public override int GetHashCode() => Indices.Aggregate(17, (h, i) => h * 31 + i);
-        public static bool operator ==(GH_Path a, GH_Path b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(GH_Path a, GH_Path b) => !(a == b);
-        public override string ToString() => "{" + string.Join(";", Indices.Select(i => i.ToString(CultureInfo.InvariantCulture))) + "}";
     }
 
     /// <summary>A tree of data: a list of branches, each with its path, in the order they were added.</summary>
@@ -38,11 +33,11 @@ namespace Grasshopper.Kernel.Data
         public IList<GH_Path> Paths => _paths.AsReadOnly();
         public IList<List<T>> Branches => _branches.AsReadOnly();
         public int PathCount => _paths.Count;
-        public int DataCount => _branches.Sum(b => b.Count);
-        public bool IsEmpty => DataCount == 0;
+        internal int DataCount => _branches.Sum(b => b.Count);
+        internal bool IsEmpty => DataCount == 0;
 
         /// <summary>The branch at path, made (empty) if there is none.</summary>
-        public List<T> EnsurePath(GH_Path path)
+        internal List<T> EnsurePath(GH_Path path)
         {
             int i = _paths.IndexOf(path);
             if (i >= 0) return _branches[i];
@@ -54,19 +49,16 @@ namespace Grasshopper.Kernel.Data
         /// <summary>The branch at path, or null.</summary>
         public List<T> this[GH_Path path] { get { int i = _paths.IndexOf(path); return i < 0 ? null : _branches[i]; } }
 
-        public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
-        public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
+        internal void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
+        internal void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
 
         /// <summary>All items, branch by branch.</summary>
         public List<T> AllData(bool skipNulls) =>
             _branches.SelectMany(b => b).Where(x => !skipNulls || x != null).ToList();
 
-        public void Clear() { _paths.Clear(); _branches.Clear(); }
+        internal void Clear() { _paths.Clear(); _branches.Clear(); }
 
         IList IGH_DataTree.Branch(int index) => _branches[index];
-
-        public override string ToString() =>
-            string.Join(" ", _paths.Select((p, i) => $"{p}:{_branches[i].Count}"));
     }
 }
 
@@ -76,15 +68,10 @@ namespace Grasshopper
     {
         private readonly GH_Structure<T> _data = new();
 
-        public IList<GH_Path> Paths => _data.Paths;
-        public int BranchCount => _data.PathCount;
-        public int DataCount => _data.DataCount;
+        IList<GH_Path> IGH_DataTree.Paths => _data.Paths;
 
-        public void Add(T data, GH_Path path) => _data.Append(data, path);
         public void AddRange(IEnumerable<T> data, GH_Path path) => _data.AppendRange(data, path);
-        public List<T> Branch(int index) => _data.Branches[index];
-        public List<T> Branch(GH_Path path) => _data[path];
-        public List<T> AllData() => _data.AllData(false);
+        internal List<T> Branch(int index) => _data.Branches[index];
 
         IList IGH_DataTree.Branch(int index) => Branch(index);
     }
@@ -94,7 +81,7 @@ namespace Grasshopper.Kernel.Types
 {
     using Grasshopper.Kernel;
 
-    public interface IGH_Goo
+    internal interface IGH_Goo
     {
         /// <summary>The plain value inside the wrapper.</summary>
         object ScriptVariable();
@@ -104,33 +91,31 @@ namespace Grasshopper.Kernel.Types
 
     public abstract class GH_Goo<T> : IGH_Goo
     {
-        protected T m_value;
+        private T m_value;
 
-        protected GH_Goo() { }
-        protected GH_Goo(T value) { m_value = value; }
+        internal GH_Goo() { }
 
-        public virtual T Value { get => m_value; set => m_value = value; }
+        public T Value { get => m_value; internal set => m_value = value; }
 
-        public virtual object ScriptVariable() => Value;
+        object IGH_Goo.ScriptVariable() => Value;
 
-        public virtual bool CastFrom(object source)
+        bool IGH_Goo.CastFrom(object source) => CastFrom(source);
+
+        internal virtual bool CastFrom(object source)
         {
             if (source is IGH_Goo goo) source = goo.ScriptVariable();
             if (source is not T value) return false;
             Value = value;
             return true;
         }
-
-        public override string ToString() => Value?.ToString() ?? "";
     }
 
     public class GH_String : GH_Goo<string>
     {
         public GH_String() { }
-        public GH_String(string value) : base(value) { }
 
         /// <summary>Takes any value as text, as a Text parameter does (numbers in invariant culture).</summary>
-        public override bool CastFrom(object source)
+        internal override bool CastFrom(object source)
         {
             if (!GH_Conversion.TryToKind(source, GH_ParamKind.Text, out object text)) return false;
             Value = (string)text;

@@ -52,8 +52,6 @@ namespace Grasshopper.Kernel
 
         /// <summary>One component object per ComponentGuid, in load order.</summary>
         public IList<GH_Component> Components => _components.AsReadOnly();
-        /// <summary>Component types not loaded because an earlier one has the same ComponentGuid.</summary>
-        public List<Type> SkippedDuplicates { get; } = new();
         public List<GH_AssemblyInfo> Libraries { get; } = new();
         /// <summary>"type: message" for each type whose creation or priority load threw.</summary>
         public List<string> LoadErrors { get; } = new();
@@ -90,8 +88,7 @@ namespace Grasshopper.Kernel
                 GH_Component component;
                 try { component = (GH_Component)Activator.CreateInstance(t); }
                 catch (Exception e) { LoadErrors.Add($"{t.FullName}: {(e.InnerException ?? e).Message}"); continue; }
-                if (_components.Any(c => c.ComponentGuid == component.ComponentGuid)) SkippedDuplicates.Add(t);
-                else _components.Add(component);
+                if (!_components.Any(c => c.ComponentGuid == component.ComponentGuid)) _components.Add(component);
             }
             return true;
         }

@@ -9,28 +9,26 @@ namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list, tree }
 
-    public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
+    public enum GH_RuntimeMessageLevel { Warning, Error }
 
     public enum GH_Exposure
     {
-        hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16, quinary = 32, senary = 64, septenary = 128
+        hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16, quinary = 32
     }
 
     public abstract class GH_DocumentObject
     {
-        protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
+        internal GH_DocumentObject(string name, string category, string subCategory)
         {
-            Name = name; NickName = nickname; Description = description;
+            Name = name;
             Category = category; SubCategory = subCategory;
         }
 
-        public string Name { get; set; }
-        public string NickName { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
+        public string Name { get; }
+        public string Category { get; }
+        public string SubCategory { get; }
         public abstract Guid ComponentGuid { get; }
-        public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
+        internal Guid InstanceGuid { get; set; } = Guid.NewGuid();
         public bool Selected { get; set; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         protected virtual Bitmap Icon => null;
@@ -47,8 +45,8 @@ namespace Grasshopper.Kernel
     {
         private readonly Dictionary<GH_RuntimeMessageLevel, List<string>> _messages = new();
 
-        protected GH_ActiveObject(string name, string nickname, string description, string category, string subCategory)
-            : base(name, nickname, description, category, subCategory) { }
+        internal GH_ActiveObject(string name, string category, string subCategory)
+            : base(name, category, subCategory) { }
 
         /// <summary>Adds a message to the object; the same text at the same level is kept once.</summary>
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text)
@@ -66,7 +64,7 @@ namespace Grasshopper.Kernel
                 return _messages.TryGetValue(level, out var list) ? new List<string>(list) : new List<string>();
         }
 
-        public void ClearRuntimeMessages()
+        internal void ClearRuntimeMessages()
         {
             lock (_messages) _messages.Clear();
         }
@@ -83,7 +81,7 @@ namespace Grasshopper.Kernel
     {
         /// <summary>Registers the parameters at once, as Grasshopper does when it creates a component.</summary>
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
-            : base(name, nickname, description, category, subCategory)
+            : base(name, category, subCategory)
         {
             RegisterInputParams(new GH_InputParamManager(this));
             RegisterOutputParams(new GH_OutputParamManager(this));
@@ -164,14 +162,13 @@ namespace Grasshopper.Kernel
         public abstract class GH_ParamManager
         {
             private readonly List<IGH_Param> _list;
-            protected GH_ParamManager(List<IGH_Param> list) { _list = list; }
+            internal GH_ParamManager(List<IGH_Param> list) { _list = list; }
 
             public IGH_Param this[int index] => _list[index];
-            public int ParamCount => _list.Count;
 
-            protected int Add(string name, string nickname, string description, GH_ParamAccess access, GH_ParamKind kind, object defaultValue = null)
+            internal int Add(string nickname, GH_ParamAccess access, GH_ParamKind kind, object defaultValue = null)
             {
-                var p = new GH_Param(name, nickname, description, access, kind);
+                var p = new GH_Param(nickname, access, kind);
                 if (defaultValue != null) p.PersistentData.Append(GH_Conversion.Store(defaultValue, kind), new GH_Path(0));
                 _list.Add(p);
                 return _list.Count - 1;
@@ -182,38 +179,38 @@ namespace Grasshopper.Kernel
         {
             internal GH_InputParamManager(GH_Component owner) : base(owner.Params.Input) { }
 
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Boolean);
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add(name, nickname, description, access, GH_ParamKind.Boolean, @default);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Integer);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(name, nickname, description, access, GH_ParamKind.Integer, @default);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Number);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(name, nickname, description, access, GH_ParamKind.Number, @default);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Text);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(name, nickname, description, access, GH_ParamKind.Text, @default);
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Curve);
-            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Generic);
-            public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Line);
-            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Mesh);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Point);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Boolean);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add(nickname, access, GH_ParamKind.Boolean, @default);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Integer);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(nickname, access, GH_ParamKind.Integer, @default);
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Number);
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(nickname, access, GH_ParamKind.Number, @default);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Text);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(nickname, access, GH_ParamKind.Text, @default);
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Curve);
+            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Generic);
+            public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Line);
+            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Mesh);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Point);
         }
 
         public class GH_OutputParamManager : GH_ParamManager
         {
             internal GH_OutputParamManager(GH_Component owner) : base(owner.Params.Output) { }
 
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Boolean);
-            public int AddCircleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Circle);
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Curve);
-            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Generic);
-            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Geometry);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Integer);
-            public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Line);
-            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Mesh);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Number);
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Plane);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Point);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Text);
-            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, GH_ParamKind.Vector);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Boolean);
+            public int AddCircleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Circle);
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Curve);
+            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Generic);
+            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Geometry);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Integer);
+            public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Line);
+            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Mesh);
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Number);
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Plane);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Point);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Text);
+            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname, access, GH_ParamKind.Vector);
         }
     }
 }

@@ -14,9 +14,7 @@ namespace Grasshopper.Kernel
 
     public interface IGH_Param
     {
-        string Name { get; }
         string NickName { get; }
-        string Description { get; }
         GH_ParamAccess Access { get; }
         GH_ParamKind Kind { get; }
         bool Optional { get; set; }
@@ -32,16 +30,14 @@ namespace Grasshopper.Kernel
         void ClearData();
     }
 
-    public class GH_Param : IGH_Param
+    internal class GH_Param : IGH_Param
     {
-        public GH_Param(string name, string nickname, string description, GH_ParamAccess access, GH_ParamKind kind)
+        public GH_Param(string nickname, GH_ParamAccess access, GH_ParamKind kind)
         {
-            Name = name; NickName = nickname; Description = description; Access = access; Kind = kind;
+            NickName = nickname; Access = access; Kind = kind;
         }
 
-        public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public GH_ParamAccess Access { get; }
         public GH_ParamKind Kind { get; }
         public bool Optional { get; set; }
@@ -63,8 +59,6 @@ namespace Grasshopper.Kernel
         }
 
         public void ClearData() => VolatileData.Clear();
-
-        public override string ToString() => $"{Name} ({Kind} {Access})";
     }
 
     public interface IGH_DataAccess

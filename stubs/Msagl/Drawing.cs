@@ -2,5 +2,5 @@
 // here) that the plug-in uses: the layer direction named in Arrangement.cs. Written from that caller.
 namespace Microsoft.Msagl.Drawing
 {
-    public enum LayerDirection { TB, LR, BT, RL }
+    public enum LayerDirection { TB }
 }

@@ -59,9 +59,6 @@ namespace Rhino.Geometry
         public override Interval Domain(int direction) => direction == 0 ? _u : _v;
 
         public override Point3d PointAt(double u, double v) => new Point3d(u, v, _z0);
-
-        public override BoundingBox GetBoundingBox(bool accurate) =>
-            new BoundingBox(new Point3d(_u.Min, _v.Min, _z0), new Point3d(_u.Max, _v.Max, _z0));
     }
 
     /// <summary>A parametric surface.</summary>

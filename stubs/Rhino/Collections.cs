@@ -12,11 +12,11 @@ namespace Rhino.Collections
     {
         internal readonly List<T> Items;
 
-        public RhinoList() { Items = new List<T>(); }
+        internal RhinoList() { Items = new List<T>(); }
 
-        public RhinoList(int initialCapacity) { Items = new List<T>(Math.Max(0, initialCapacity)); }
+        internal RhinoList(int initialCapacity) { Items = new List<T>(Math.Max(0, initialCapacity)); }
 
-        public RhinoList(IEnumerable<T> collection) { Items = collection == null ? new List<T>() : new List<T>(collection); }
+        internal RhinoList(IEnumerable<T> collection) { Items = collection == null ? new List<T>() : new List<T>(collection); }
 
         public int Count => Items.Count;
 
@@ -55,11 +55,11 @@ namespace Rhino.Collections
     /// <summary>A list of points.</summary>
     public class Point3dList : RhinoList<Point3d>
     {
-        public Point3dList() { }
+        internal Point3dList() { }
 
-        public Point3dList(int initialCapacity) : base(initialCapacity) { }
+        internal Point3dList(int initialCapacity) : base(initialCapacity) { }
 
-        public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
+        internal Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
 
         /// <summary>Adds the point (x, y, z).</summary>
         public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));

@@ -353,8 +353,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(new[] { Line.From, Line.To });
-
         /// <summary>Transforms the end points; the domain is kept.</summary>
         public override bool Transform(Transform xform)
         {

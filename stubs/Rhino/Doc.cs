@@ -7,13 +7,13 @@ namespace Rhino
     public static class RhinoMath
     {
         /// <summary>Marker value for "not set" coordinates and parameters.</summary>
-        public const double UnsetValue = -1.23432101234321e+308;
+        internal const double UnsetValue = -1.23432101234321e+308;
 
         /// <summary>Values below this magnitude are treated as zero.</summary>
         public const double ZeroTolerance = 2.3283064365386963e-10;
     }
 
-    /// <summary>The active document. Only the model tolerances are modelled; both are settable so tests can change them.</summary>
+    /// <summary>The active document. Only the model tolerances are modelled.</summary>
     public sealed class RhinoDoc
     {
         private static readonly RhinoDoc s_active = new RhinoDoc();
@@ -24,9 +24,9 @@ namespace Rhino
         public static RhinoDoc ActiveDoc => s_active;
 
         /// <summary>Absolute model tolerance (default 0.001).</summary>
-        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public double ModelAbsoluteTolerance { get; } = 0.001;
 
         /// <summary>Relative model tolerance (default 0.0001).</summary>
-        public double ModelRelativeTolerance { get; set; } = 0.0001;
+        public double ModelRelativeTolerance { get; } = 0.0001;
     }
 }

@@ -94,8 +94,8 @@ namespace Rhino.Geometry.Intersect
         private sealed class RawEvent
         {
             internal bool Overlap;
-            internal int SegA, SegA2, SegB, SegB2;
-            internal double SA, SA2, SB, SB2;
+            internal int SegA, SegA2, SegB;
+            internal double SA, SA2, SB;
             internal double Distance; // distance between the A and B points (point events)
             internal double KeyA;     // curve-A parameter of the start, for ordering
             internal Point3d PA, PA2;
@@ -136,7 +136,6 @@ namespace Rhino.Geometry.Intersect
                     if (a.Param(e.SegA2, e.SA2) > a.Param(last.SegA2, last.SA2))
                     {
                         last.SegA2 = e.SegA2; last.SA2 = e.SA2; last.PA2 = e.PA2;
-                        last.SegB2 = e.SegB2; last.SB2 = e.SB2;
                     }
                     continue;
                 }
@@ -150,7 +149,6 @@ namespace Rhino.Geometry.Intersect
                 if (last.PA2.DistanceTo(first.PA) <= tol)
                 {
                     last.SegA2 = first.SegA2; last.SA2 = first.SA2; last.PA2 = first.PA2;
-                    last.SegB2 = first.SegB2; last.SB2 = first.SB2;
                     overlaps.RemoveAt(0);
                 }
             }
@@ -197,21 +195,8 @@ namespace Rhino.Geometry.Intersect
                 var ev = new IntersectionEvent
                 {
                     IsOverlap = e.Overlap,
-                    ParameterA = a.Param(e.SegA, e.SA),
                     ParameterB = b.Param(e.SegB, e.SB),
-                    PointA = e.PA,
-                    PointB = b.Point(e.SegB, e.SB),
                 };
-                if (e.Overlap)
-                {
-                    ev.ParameterA2 = a.Param(e.SegA2, e.SA2);
-                    ev.ParameterB2 = b.Param(e.SegB2, e.SB2);
-                }
-                else
-                {
-                    ev.ParameterA2 = ev.ParameterA;
-                    ev.ParameterB2 = ev.ParameterB;
-                }
                 events.Add(ev);
             }
             return new CurveIntersections(events);
@@ -285,7 +270,6 @@ namespace Rhino.Geometry.Intersect
                         Overlap = true,
                         SegA = i, SA = lo, SegA2 = i, SA2 = hi,
                         SegB = j, SB = ProjectOnB(b, b0, v, vv, a.Point(i, lo)),
-                        SegB2 = j, SB2 = ProjectOnB(b, b0, v, vv, a.Point(i, hi)),
                     });
                     return;
                 }

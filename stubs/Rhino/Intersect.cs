@@ -22,21 +22,8 @@ namespace Rhino.Geometry.Intersect
 
         public bool IsPoint => !IsOverlap;
 
-        /// <summary>Parameter on the first curve (start of the overlap for overlaps).</summary>
-        internal double ParameterA { get; set; }
-
         /// <summary>Parameter on the second curve or line (start of the overlap for overlaps).</summary>
         public double ParameterB { get; internal set; }
-
-        /// <summary>Point on the first curve.</summary>
-        internal Point3d PointA { get; set; }
-
-        /// <summary>Point on the second curve or line.</summary>
-        internal Point3d PointB { get; set; }
-
-        /// <summary>End parameters of an overlap on the first and second curve.</summary>
-        internal double ParameterA2 { get; set; }
-        internal double ParameterB2 { get; set; }
     }
 
     /// <summary>Ordered collection of intersection events (possibly empty, never null when returned).</summary>

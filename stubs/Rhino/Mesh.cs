@@ -76,7 +76,7 @@ namespace Rhino.Geometry
             Vertices = new MeshVertexList(this);
             Faces = new MeshFaceList(this);
             Normals = new MeshVertexNormalList(this);
-            VertexColors = new MeshVertexColorList(this);
+            VertexColors = new MeshVertexColorList();
         }
 
         public MeshVertexList Vertices { get; }
@@ -557,8 +557,6 @@ namespace Rhino.Geometry
 
         // ---- GeometryBase -------------------------------------------------------------------
 
-        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Vertices.Points);
-
         /// <summary>Transforms the vertices; normals are transformed by the linear part and unitised.</summary>
         public override bool Transform(Transform xform)
         {
@@ -804,12 +802,9 @@ namespace Rhino.Geometry.Collections
     /// <summary>The vertex colours of a mesh.</summary>
     public class MeshVertexColorList
     {
-        internal readonly Mesh Mesh;
         internal readonly List<Color> Items = new List<Color>();
 
-        internal MeshVertexColorList(Mesh mesh) { Mesh = mesh; }
-
-        public int Count => Items.Count;
+        internal MeshVertexColorList() { }
 
         /// <summary>The colour of vertex index.</summary>
         public Color this[int index] => Items[index];

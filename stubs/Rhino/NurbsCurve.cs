@@ -328,22 +328,6 @@ namespace Rhino.Geometry
             return len;
         }
 
-        public override bool IsValid
-        {
-            get
-            {
-                if (ControlPoints == null || Knots == null || Degree < 1) return false;
-                int n = ControlPoints.Length;
-                if (n < Degree + 1 || Knots.Length != n + Degree + 1) return false;
-                for (int i = 1; i < Knots.Length; i++)
-                    if (!(Knots[i] >= Knots[i - 1])) return false;
-                if (!(Knots[Degree] < Knots[n])) return false;
-                foreach (var p in ControlPoints)
-                    if (!IsFinitePoint(p)) return false;
-                return true;
-            }
-        }
-
         // ------------------------------------------------------------------------------------
         // Arc length
         // ------------------------------------------------------------------------------------
@@ -486,7 +470,7 @@ namespace Rhino.Geometry
         }
 
         // ------------------------------------------------------------------------------------
-        // Closest point and bounding box
+        // Closest point
         // ------------------------------------------------------------------------------------
 
         /// <summary>Sample parameters: both domain ends, every knot, and interior samples on each span.</summary>
@@ -570,47 +554,6 @@ namespace Rhino.Geometry
                 t = tn;
             }
             return bestT;
-        }
-
-        /// <summary>
-        /// World-axis box. Not accurate: the box of the control points (which contains the curve).
-        /// Accurate: the box of the end points and of the interior extremes of each coordinate.
-        /// </summary>
-        public override BoundingBox GetBoundingBox(bool accurate)
-        {
-            if (!accurate || Degree == 1) return new BoundingBox(ControlPoints);
-
-            var pts = new List<Point3d> { PointAtStart, PointAtEnd };
-            var ts = SampleParameters(16);
-            var prev = Evaluate(ts[0], 1);
-            for (int i = 1; i < ts.Count; i++)
-            {
-                var cur = Evaluate(ts[i], 1);
-                for (int axis = 0; axis < 3; axis++)
-                {
-                    double fa = Component(prev, axis), fb = Component(cur, axis);
-                    if (fa == 0.0) pts.Add(PointAt(ts[i - 1]));
-                    if (fa * fb < 0.0) pts.Add(PointAt(DerivativeRoot(ts[i - 1], ts[i], axis, fa)));
-                }
-                prev = cur;
-            }
-            return new BoundingBox(pts);
-        }
-
-        private static double Component(Vector3d v, int axis) => axis == 0 ? v.X : axis == 1 ? v.Y : v.Z;
-
-        /// <summary>Bisection for a zero of one component of the first derivative in [a, b].</summary>
-        private double DerivativeRoot(double a, double b, int axis, double fa)
-        {
-            for (int iter = 0; iter < 80 && b - a > 1e-15 * (1.0 + Math.Abs(a)); iter++)
-            {
-                double m = 0.5 * (a + b);
-                double fm = Component(Evaluate(m, 1), axis);
-                if (fm == 0.0) return m;
-                if ((fm < 0.0) == (fa < 0.0)) { a = m; fa = fm; }
-                else b = m;
-            }
-            return 0.5 * (a + b);
         }
 
         // ------------------------------------------------------------------------------------

@@ -28,9 +28,6 @@ namespace Rhino.Geometry
 
         public RTree() { }
 
-        /// <summary>Number of points inserted.</summary>
-        public int Count { get { lock (_lock) return _points.Count; } }
-
         /// <summary>Adds a point with its id. False for a non-finite point.</summary>
         public bool Insert(Point3d point, int elementId)
         {

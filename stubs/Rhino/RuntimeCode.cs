@@ -77,10 +77,9 @@ namespace Rhino.Runtime.Code.Execution
 
         internal ContextInputs() { }
 
-        /// <summary>Gets or sets the value of a named input.</summary>
+        /// <summary>Sets the value of a named input.</summary>
         public object this[string name]
         {
-            get => _values.TryGetValue(name, out var v) ? v : null;
             set => _values[name] = value;
         }
     }

@@ -13,9 +13,9 @@ namespace Rhino.Geometry
 
         public Point3d(Point3d point) { _x = point._x; _y = point._y; _z = point._z; }
 
-        public double X { get => _x; set => _x = value; }
-        public double Y { get => _y; set => _y = value; }
-        public double Z { get => _z; set => _z = value; }
+        public double X { get => _x; }
+        public double Y { get => _y; }
+        public double Z { get => _z; }
 
         /// <summary>All three coordinates equal to RhinoMath.UnsetValue.</summary>
         public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
@@ -70,11 +70,11 @@ namespace Rhino.Geometry
     {
         private float _x, _y, _z;
 
-        public Point3f(float x, float y, float z) { _x = x; _y = y; _z = z; }
+        internal Point3f(float x, float y, float z) { _x = x; _y = y; _z = z; }
 
-        public float X { get => _x; set => _x = value; }
-        public float Y { get => _y; set => _y = value; }
-        public float Z { get => _z; set => _z = value; }
+        internal float X { get => _x; }
+        internal float Y { get => _y; }
+        internal float Z { get => _z; }
 
         /// <summary>Distance computed in double precision from the float coordinates.</summary>
         public double DistanceTo(Point3f other)
@@ -95,9 +95,9 @@ namespace Rhino.Geometry
 
         public Vector3d(Vector3d vector) { _x = vector._x; _y = vector._y; _z = vector._z; }
 
-        public double X { get => _x; set => _x = value; }
-        public double Y { get => _y; set => _y = value; }
-        public double Z { get => _z; set => _z = value; }
+        public double X { get => _x; }
+        public double Y { get => _y; }
+        public double Z { get => _z; }
 
         public static Vector3d Zero => new Vector3d(0, 0, 0);
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
@@ -175,7 +175,7 @@ namespace Rhino.Geometry
     {
         internal double T0, T1;
 
-        public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
+        internal Interval(double t0, double t1) { T0 = t0; T1 = t1; }
 
         public double Min => T0 <= T1 ? T0 : T1;
         public double Max => T0 <= T1 ? T1 : T0;
@@ -187,8 +187,6 @@ namespace Rhino.Geometry
     public struct BoundingBox
     {
         private Point3d _min, _max;
-
-        public BoundingBox(Point3d min, Point3d max) { _min = min; _max = max; }
 
         /// <summary>The box of the given points. With no points, Min and Max are Point3d.Unset.</summary>
         public BoundingBox(IEnumerable<Point3d> points)
@@ -222,8 +220,8 @@ namespace Rhino.Geometry
             }
         }
 
-        public Point3d Min { get => _min; set => _min = value; }
-        public Point3d Max { get => _max; set => _max = value; }
+        internal Point3d Min { get => _min; }
+        internal Point3d Max { get => _max; }
 
         /// <summary>Max − Min.</summary>
         public Vector3d Diagonal => _max - _min;
@@ -237,8 +235,8 @@ namespace Rhino.Geometry
 
         public Ray3d(Point3d position, Vector3d direction) { _position = position; _direction = direction; }
 
-        public Point3d Position => _position;
-        public Vector3d Direction => _direction;
+        internal Point3d Position => _position;
+        internal Vector3d Direction => _direction;
 
         /// <summary>Position + t·Direction.</summary>
         public Point3d PointAt(double t) => _position + _direction * t;
@@ -252,8 +250,8 @@ namespace Rhino.Geometry
 
         public Sphere(Point3d center, double radius) { _center = center; _radius = radius; }
 
-        public Point3d Center => _center;
-        public double Radius => _radius;
+        internal Point3d Center => _center;
+        internal double Radius => _radius;
     }
 
     /// <summary>A plane with an orthonormal frame.</summary>
@@ -305,10 +303,10 @@ namespace Rhino.Geometry
             }
         }
 
-        public Point3d Origin { get => _origin; set => _origin = value; }
+        internal Point3d Origin { get => _origin; set => _origin = value; }
         public Vector3d XAxis => _x;
         public Vector3d YAxis => _y;
-        public Vector3d ZAxis => _z;
+        internal Vector3d ZAxis => _z;
     }
 
     /// <summary>A 4x4 homogeneous transformation matrix (row-major, points are column vectors).</summary>
@@ -370,8 +368,8 @@ namespace Rhino.Geometry
 
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
 
-        public Point3d From { get => _from; set => _from = value; }
-        public Point3d To { get => _to; set => _to = value; }
+        public Point3d From { get => _from; }
+        public Point3d To { get => _to; }
 
         public double FromX => _from.X;
         public double FromY => _from.Y;
@@ -490,13 +488,11 @@ namespace Rhino.Geometry
         /// <summary>Plane and radius all set to RhinoMath.UnsetValue.</summary>
         public static Circle Unset => new Circle(Plane.Unset, RhinoMath.UnsetValue);
 
-        public Plane Plane => _plane;
         public double Radius => _radius;
 
         public Point3d Center
         {
             get => _plane.Origin;
-            set => _plane.Origin = value;
         }
     }
 
