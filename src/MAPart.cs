@@ -33,6 +33,10 @@ namespace Talmeren
         /// Index into enviro.Segments of the wall segment that generated this cell.
         /// </summary>
         public int SiteSegmentIndex { get; }
+        /// <summary>
+        /// The wall segment that generated this cell.
+        /// </summary>
+        public Line Site { get; }
         public Polyline Cell { get; }
         public NetTopologySuite.Geometries.Polygon NTSCell { get; }
         public Dictionary<Line, object> SegmentSiteDic { get; } = new();
@@ -53,6 +57,7 @@ namespace Talmeren
 
             // Get the site parent of this polyline cell
             var siteSegment = enviro.Segments[siteIndex];
+            Site = siteSegment;
 
             // Runs to Count - 1 so each edge is taken from consecutive vertices; a closed
             // polyline's last vertex repeats its first.
@@ -109,6 +114,7 @@ namespace Talmeren
             // keys and items.
             Cell = new Polyline(toCopy.Cell); // Deep copy of the polyline
             SiteSegmentIndex = toCopy.SiteSegmentIndex;
+            Site = toCopy.Site;
             NTSCell = ((NetTopologySuite.Geometries.Polygon)(toCopy.NTSCell.Copy()));  // Deep copy of the geometry
 
             // Deep copy of the dictionary (lines as keys and their corresponding objects as values)
@@ -695,9 +701,9 @@ namespace Talmeren
             polyline.Add(maCurve.PointAtStart);
             polyline.Add(lineA.From);
 
-            // Flipping a struct property's value changes a temporary copy, so the chords below
-            // still use the unflipped B.
-            LineB.Flip();
+            // B is stored flipped, so it runs the same way as A and the chords join matching ends.
+            lineB.Flip();
+            LineB = lineB;
 
             Region = polyline.ToPolylineCurve();
 

@@ -107,7 +107,7 @@ namespace Talmeren.MA
                 {
                     var cluster = new List<int>();
                     // Gathers the connected run of vertices whose part is exactly T, moving from
-                    // each vertex along its out-edges.
+                    // each vertex along its out- and in-edges.
                     TraverseCluster(v, typeof(T), visited, cluster);
                     clusters.Add(cluster);
                     // One cluster is created per connected run. A run of one vertex still gets its
@@ -161,9 +161,8 @@ namespace Talmeren.MA
             visited.Add(v);
             cluster.Add(v);
 
-            foreach (var edge in Graph.OutEdges(v))
+            foreach (int neighbor in Graph.OutEdges(v).Select(e => e.Target).Concat(Graph.InEdges(v).Select(e => e.Source)))
             {
-                int neighbor = edge.Target;
                 // The type must match exactly, so subclasses of the target type do not join the
                 // run. This differs from the `is T` test used to pick seeds.
                 if (!visited.Contains(neighbor) && VertexPartDic[neighbor].GetType() == targetType)

@@ -36,14 +36,26 @@ namespace Talmeren.Tests
             (new double[] { 10, 6, 0, 6, 3, 3, 7, 3 }, new double[] { 10, 6, 0, 6 }),
             (new double[] { 0, 6, 0, 0, 3, 3 }, new double[] { 0, 6, 0, 0 })).ma;
 
-        static GH_Component LShape() => Plan(Host.Poly(0, 0, 10, 0, 10, 4, 4, 4, 4, 10, 0, 10),
-            (new double[] { 0, 0, 10, 0, 8, 2, 4, 2, P, P }, new double[] { 0, 0, 10, 0 }),
-            (new double[] { 10, 0, 10, 4, 8, 2 }, new double[] { 10, 0, 10, 4 }),
-            (new double[] { 10, 4, 4, 4, 4, 2, 8, 2 }, new double[] { 10, 4, 4, 4 }),
-            (new double[] { 4, 4, 4, 2, P, P, 2, 4 }, new double[] { 4, 4 }),
-            (new double[] { 4, 4, 4, 10, 2, 8, 2, 4 }, new double[] { 4, 4, 4, 10 }),
-            (new double[] { 4, 10, 0, 10, 2, 8 }, new double[] { 4, 10, 0, 10 }),
-            (new double[] { 0, 10, 0, 0, P, P, 2, 4, 2, 8 }, new double[] { 0, 10, 0, 0 })).ma;
+        /// <summary>
+        /// The L with each parabola cut into the given number of chords. The corner's cell runs the
+        /// other way round, so both parabolas number their parts towards P.
+        /// </summary>
+        static GH_Component LShape(int chords = 1)
+        {
+            // Inner points of the parabola y = ((x - 4)² + 16) / 8 from (4, 2) towards P; m, their mirror in y = x.
+            var q = Enumerable.Range(1, chords - 1).Select(i => 4 - i * (4 - P) / chords).SelectMany(x => new[] { x, ((x - 4) * (x - 4) + 16) / 8 }).ToArray();
+            var m = q.Select((_, i) => q[i ^ 1]).ToArray();
+            double[] Back(double[] xy) => Enumerable.Range(0, xy.Length / 2).Reverse().SelectMany(i => new[] { xy[2 * i], xy[2 * i + 1] }).ToArray();
+            double[] Cell(params double[][] parts) => parts.SelectMany(x => x).ToArray();
+            return Plan(Host.Poly(0, 0, 10, 0, 10, 4, 4, 4, 4, 10, 0, 10),
+                (Cell(new double[] { 0, 0, 10, 0, 8, 2, 4, 2 }, q, new[] { P, P }), new double[] { 0, 0, 10, 0 }),
+                (new double[] { 10, 0, 10, 4, 8, 2 }, new double[] { 10, 0, 10, 4 }),
+                (new double[] { 10, 4, 4, 4, 4, 2, 8, 2 }, new double[] { 10, 4, 4, 4 }),
+                (Cell(new double[] { 4, 4, 2, 4 }, m, new[] { P, P }, Back(q), new double[] { 4, 2 }), new double[] { 4, 4 }),
+                (new double[] { 4, 4, 4, 10, 2, 8, 2, 4 }, new double[] { 4, 4, 4, 10 }),
+                (new double[] { 4, 10, 0, 10, 2, 8 }, new double[] { 4, 10, 0, 10 }),
+                (Cell(new double[] { 0, 10, 0, 0, P, P }, Back(m), new double[] { 2, 4, 2, 8 }), new double[] { 0, 10, 0, 0 })).ma;
+        }
 
         static string Kind(object part) => (string)Host.Solve(new DeMedialAxisPartCMP(), part).Item(3);
 
@@ -79,6 +91,9 @@ namespace Talmeren.Tests
             var ribbon = de.Out(0).Single(p => p is LineLinePart);
             var part = Host.Solve(new DeMedialAxisPartCMP(), ribbon);
             Assert.Equal(4, ((Curve)part.Item(0)).GetLength(), 6);
+            // The chords join the matching ends of the two walls.
+            foreach (Line chord in new[] { part.Item(5), part.Item(6) })
+                Assert.Equal(chord.From.X, chord.To.X, 9);
 
             // Mid-axis circle touches both long walls; the offset halfway runs between axis and walls.
             var circle = (Circle)Host.Solve(new MaxCircleCMP(), ribbon, 0.5).Item(0);
@@ -86,6 +101,7 @@ namespace Talmeren.Tests
             Assert.Equal(3, circle.Radius, 9);
             var off = Host.Solve(new OffsetMAPartCMP(), ribbon, 0.5);
             Assert.Equal(new[] { 1.5, 4.5 }, new[] { (Curve)off.Item(0), (Curve)off.Item(1) }.Select(c => c.PointAtMid.Y).OrderBy(y => y));
+            Assert.All(new[] { off.Item(0), off.Item(1) }, c => Assert.Equal(4, ((Curve)c).GetLength(), 9));
 
             var corner = (Circle)Host.Solve(new MaxCircleCMP(), de.Out(0).First(p => p is ConcavePart), 0.5).Item(0);
             Assert.Equal(1.5, corner.Radius, 9);
@@ -93,6 +109,9 @@ namespace Talmeren.Tests
 
             var cell = Host.Solve(new DeMACellCMP(), part.Item(1));
             Assert.Equal(3, cell.Out(3).Count);
+            var site = (Line)cell.Item(2);
+            Assert.Equal(10, site.Length, 9);
+            Assert.Equal(site.From.Y, site.To.Y);
         }
 
         [Fact]
@@ -123,6 +142,11 @@ namespace Talmeren.Tests
             var de = Host.Solve(new DeMedialAxisCMP(), Host.Solve(new CondenseMACMP(), ma, true, true, true).Item(0));
             Assert.Equal(6, de.Out(0).Count(p => p != null));
             Assert.Equal(5, Pairs(de).Count);
+
+            // With four chords a parabola, the eight convex-line parts still make one vertex.
+            var chorded = LShape(4).Item(0);
+            Assert.Equal(15, Host.Solve(new DeMedialAxisCMP(), chorded).Out(1).Count);
+            Assert.Equal(8, Host.Solve(new DeMedialAxisCMP(), Host.Solve(new CondenseMACMP(), chorded, false, false, true).Item(0)).Out(1).Count);
         }
 
         [Fact]
@@ -136,6 +160,9 @@ namespace Talmeren.Tests
             var all = Host.Solve(new SequesterMACMP(), true, -1, ma.Item(0), entrance);
             Assert.Empty(all.Errors());
             Assert.Equal(4, all.Out(2).Count);
+            // Each structure gets its own branch of vertices and of depths.
+            var each = Host.Solve(new DeSeqStructureCMP(), all.Out(3));
+            Assert.Equal(new[] { 4, 4 }, new[] { 1, 2 }.Select(j => each.Params.Output[j].VolatileData.PathCount));
             Assert.Single(Host.Solve(new SequesterMACMP(), true, 1, ma.Item(0), entrance).Out(2));
 
             // "a" must reach "b": a -> the ribbon -> b, which leaves only the right triangle's 2 ways.
@@ -157,10 +184,8 @@ namespace Talmeren.Tests
         {
             var ma = Rectangle();
             int l1 = Id(ma, 1, 1.2), l2 = Id(ma, 1, 4.8), m = Id(ma, 5, 3);
-            var creator = new SeqGraphCreator((MedialAxis)ma.Item(0), new List<Point3d> { new(1, 1.2, 0) },
-                new List<Point3d> { new(1, 4.8, 0), new(9, 1.2, 0) }, new List<string> { "a", "b" }, new List<string> { "a" }, new List<string> { "b" });
-            var seq = creator.FindOrientation(1).Single();
-            Assert.Equal("a", seq.VertexLabels[l2]);
+            var seq = Host.Solve(new SequesterMACMP(), true, 1, ma.Item(0), new object[] { new Point3d(1, 1.2, 0) },
+                new object[] { new Point3d(1, 4.8, 0), new Point3d(9, 1.2, 0) }, new object[] { "a", "b" }, new object[] { "a" }, new object[] { "b" }).Item(3);
 
             // Root -1, then the forced chain l1, l2, the ribbon, and the right pair one under the other.
             var de = Host.Solve(new DeSeqStructureCMP(), seq);

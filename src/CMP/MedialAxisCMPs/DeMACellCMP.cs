@@ -38,6 +38,7 @@ namespace Talmeren.CMP.MedialAxisCMPs
             DA.SetData(0, cell.Cell.ToNurbsCurve());
             // The type output is the full type name of the cell object, including its namespace.
             DA.SetData(1, cell.GetType().ToString());
+            DA.SetData(2, cell.Site);
             // The segments and connectors are output as separate lists. Connectors run from the
             // obstacle to the medial axis segments.
             DA.SetDataList(3, cell.MASegments);

@@ -22,7 +22,7 @@ namespace Talmeren.CMP.SequesteringCMPs
         {
             pManager.AddIntegerParameter("Root", "R", "Root vertex of the structure", GH_ParamAccess.item);
             pManager.AddGenericParameter("Vertices", "V", "Vertices of the structure", GH_ParamAccess.list);
-            pManager.AddIntegerParameter("Vertex Depth", "V", "The depth of each vertex in the structure", GH_ParamAccess.item);
+            pManager.AddIntegerParameter("Vertex Depth", "V", "The depth of each vertex in the structure", GH_ParamAccess.list);
             pManager.AddIntegerParameter("Leaves", "L", "The leaves in the structure", GH_ParamAccess.list);
             pManager.AddIntegerParameter("Maximum Breadth", "MB", "The number of nodes of the rank with more nodes", GH_ParamAccess.item);
             pManager.AddNumberParameter("Average Leaf Depth", "ALD", "Average depth of leaves in the structure", GH_ParamAccess.item);

@@ -48,6 +48,7 @@ namespace Talmeren.CMP.SequesteringCMPs
             pManager.AddTextParameter("Logs", "L", "Logs from the orientation procedure", GH_ParamAccess.item);
             pManager.AddTextParameter("Reachable Pairs", "RP", "Pairs of vertices that must be reachable for the graph to be valid", GH_ParamAccess.list);
             pManager.AddGenericParameter("Oriented Medial Axes", "OMA", "The list of medial axes instances with valid orientations", GH_ParamAccess.list);
+            pManager.AddGenericParameter("Sequester Structures", "SE", "The sequester structure of each oriented medial axis", GH_ParamAccess.list);
 
         }
 
@@ -110,6 +111,7 @@ namespace Talmeren.CMP.SequesteringCMPs
                 }
 
                 DA.SetDataList(2, output_mas);
+                DA.SetDataList(3, seqs);
 
             }
 
