@@ -956,7 +956,11 @@ namespace Talmeren
                 if (orientation.IsRootReachable(out HashSet<int> reached))
                 {
                     // A copy is stored because orientation keeps changing as the search continues.
-                    results.Add(new Arrangement(orientation, false));
+                    // It gets its own levels, parents and measures, as a built arrangement does.
+                    Arrangement copy = new Arrangement(orientation, false);
+                    copy.AssignSettingLevelsAndParents();
+                    copy.AssignSettingMeasures();
+                    results.Add(copy);
                 }
                 return;
             }

@@ -52,6 +52,16 @@ namespace Talmeren.Tests
         }
 
         [Fact]
+        public void ArrangementsFromOneRootSettingEachKeepTheirOwnRoot()
+        {
+            var root = Root();
+            var first = Host.Solve(new SettingArrangementCMP(), "plan", root, Rooms(), Lines()).Item(1);
+            Host.Solve(new SettingArrangementCMP(), "plan", root, Rooms(), Lines().Append(Ln(1, 1, 9, 6)).ToArray());
+            var firstRoot = Host.Solve(new DeArrangementCMP(), first).Out(0)[0];
+            Assert.Equal(2, Host.Solve(new DeSettingCMP(), firstRoot).Item(10));
+        }
+
+        [Fact]
         public void MeasuresCountSettingsPerDepthAndSplits()
         {
             var m = Host.Solve(new ArrangementMeasuresCMP(), Arrange(Lines()));
@@ -82,6 +92,14 @@ namespace Talmeren.Tests
             Assert.Equal(new[] { "0>1 0>2 0>3 2>3", "0>1 0>2 0>3 3>2" },
                 all.Select(a => string.Join(" ", a.Edges.Select(e => $"{e.Source.Index}>{e.Target.Index}").OrderBy(x => x))));
             Assert.Single(Host.Solve(new FindOrientationsCMP(), arr, 1).Out(0));
+
+            // Each orientation has its own levels and measures: with C->B, B is the deeper sink.
+            var measures = Host.Solve(new ArrangementMeasuresCMP(), all.Cast<object>().ToList());
+            Assert.Empty(measures.Errors());
+            Assert.Equal(new object[] { "3", "3" }, measures.Out(2));
+            var b = Host.Solve(new DeSettingCMP(), all.Last().Vertices.Single(v => v.Name == "B"));
+            var c = Host.Solve(new DeSettingCMP(), all.Last().Vertices.Single(v => v.Name == "C"));
+            Assert.Equal(new object[] { 3, true, 2, false }, new[] { b.Item(5), b.Item(4), c.Item(5), c.Item(4) });
         }
 
         [Fact]

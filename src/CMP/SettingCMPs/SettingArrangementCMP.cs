@@ -61,8 +61,7 @@ namespace Talmeren.CMP.SettingCMPs
                 copySettings.Add(new Setting(s));
             }
 
-            // The root is passed as received and is not copied like the other settings.
-            var arrangement = new Arrangement(name, root, copySettings, biCurves);
+            var arrangement = new Arrangement(name, new Setting(root), copySettings, biCurves);
             List<int> sourceIndices = new List<int>();
             List<int> targetIndices = new List<int>();
             List<bool> determines = new List<bool>();
