@@ -18,7 +18,7 @@ namespace Talmeren
         public List<EThreshold> ValidEThresholds { get; } = new List<EThreshold>();
         public List<EThreshold> InvalidEThresholds { get; } = new List<EThreshold>();
 
-        public GridTIsovist(Environment environment, GridIsovist gridIsovist)
+        public GridTIsovist(Environment environment, GridIsovist gridIsovist, double sizeTol)
         {
             this.Environment = environment;
 
@@ -29,7 +29,7 @@ namespace Talmeren
             // Create TIsovists from Isovists
             foreach (var isovist in gridIsovist.Isovists)
             {
-                var tiso = new TIsovist(isovist, this.Environment);
+                var tiso = new TIsovist(isovist, this.Environment, sizeTol);
                 TIsovists.Add(tiso);
             }
 

@@ -23,8 +23,6 @@ namespace Talmeren
         {
             pManager.AddGenericParameter("Environment", "E", "The environment to use for the calculation", GH_ParamAccess.item);
             pManager.AddGenericParameter("Grid Isovist", "GI", "The grid isovist to calculate the Threshold Isovist on", GH_ParamAccess.item);
-            // The size tolerance is read and must be supplied, but it is not passed to
-            // GridTIsovist, so it does not change the result.
             pManager.AddNumberParameter("Size Tolerance", "S", "The size tolerance to use for the threshold calculation", GH_ParamAccess.item, 0.01);
         }
 
@@ -44,13 +42,11 @@ namespace Talmeren
 
             if (!DA.GetData(0, ref enviro)) return;
             if (!DA.GetData(1, ref gridIsovist)) return;
-            // Returning when the tolerance is missing makes this input act as required even though
-            // its value goes unused.
             if (!DA.GetData(2, ref sizeTolerance)) return;
 
             // Thresholds are built from the isovists already held by the grid isovist, with
             // nothing recomputed per cell here.
-            GridTIsovist gridTIsovist = new GridTIsovist(enviro, gridIsovist);
+            GridTIsovist gridTIsovist = new GridTIsovist(enviro, gridIsovist, sizeTolerance);
 
             DA.SetData(0, gridTIsovist);
             DA.SetDataList(1, gridTIsovist.TIsovists);

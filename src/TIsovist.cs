@@ -37,13 +37,16 @@ namespace Talmeren
 
         public List<string> debug = new List<string>();
 
-        public TIsovist(Isovist isovist, Environment enviro)
+        public TIsovist(Isovist isovist, Environment enviro) : this(isovist, enviro, enviro.LengthTol) { }
+
+        /// <param name="sizeTol">Threshold ends closer than this to the other side's radius are not thresholds.</param>
+        public TIsovist(Isovist isovist, Environment enviro, double sizeTol)
         {
             this.Isovist = isovist;
             // The order matters. Depth needs the thresholds; the inner area and local boundaries
             // need depth; the power needs the local boundary areas; distributedness uses only
             // depth-1 thresholds.
-            AssignThresholds(enviro, enviro.LengthTol, enviro.AngleTol);
+            AssignThresholds(enviro, enviro.LengthTol, sizeTol, enviro.AngleTol);
             AssignThresholdDepth();
             AssignInnerArea();
             AssignThresholdLocalBoundaries();
@@ -61,8 +64,9 @@ namespace Talmeren
         /// </summary>
         /// <param name="enviro"></param>
         /// <param name="lenTol"></param>
+        /// <param name="sizeTol"></param>
         /// <param name="angleTol"></param>
-        private void AssignThresholds(Environment enviro, double lenTol, double angleTol)
+        private void AssignThresholds(Environment enviro, double lenTol, double sizeTol, double angleTol)
         {
             int iterCount = 0;
             this.Thresholds = new List<Threshold>();
@@ -114,7 +118,7 @@ namespace Talmeren
                     if (curL == null) continue;
                     debug.Add($"Found potential threshold between '{curL.Index}' and '{crnt.Index}'");
                     //filters potential thresholds
-                    if (IsValidThreshold(curL, crnt, enviro, enviro.LengthTol, angleTol))
+                    if (IsValidThreshold(curL, crnt, enviro, sizeTol, angleTol))
                     {
                         debug.Add($"Threshold found between '{curL.Index}' and '{crnt.Index}'");
                         this.Thresholds.Add(new Threshold(curL, crnt));
@@ -603,7 +607,8 @@ namespace Talmeren
                 Vector3d v1 = sortedPlanes[i];
                 // The cumulative angles of the sorted directions are compared with the ideal
                 // targets. The final 360 closes the circle. Zip stops at the shorter list.
-                double a = Vector3d.VectorAngle(v0, v1) * 180 / Math.PI;
+                // The angle is taken in the direction of the sort, so a gap over 180 counts whole.
+                double a = Vector3d.VectorAngle(v1, v0, Plane.WorldXY) * 180 / Math.PI;
                 if (i == 1)
                     planeAngleDiff.Add(a);
                 else

@@ -649,8 +649,8 @@ namespace Talmeren
 
         public static Point64 PointToPoint64(Point3d pt, double scale)
         {
-            // The cast truncates toward zero, unlike ScalePoint which rounds. Z is discarded.
-            return new Point64((long)(pt.X * scale), (long)(pt.Y * scale));
+            // Rounds to the nearest unit, as ScalePoint does. Z is discarded.
+            return new Point64((long)Math.Round(pt.X * scale), (long)Math.Round(pt.Y * scale));
         }
 
         public static Path64 PolylineToClipperPath(Polyline polyline, double scale)
@@ -663,7 +663,7 @@ namespace Talmeren
             for (int i = 0; i < pointCount; i++)
             {
                 Point3d pt = polyline[i];
-                path.Add(new Point64((long)(pt.X * scale), (long)(pt.Y * scale)));
+                path.Add(new Point64((long)Math.Round(pt.X * scale), (long)Math.Round(pt.Y * scale)));
             }
 
             return path;
@@ -776,7 +776,7 @@ namespace Talmeren
                 // PolylineToClipperPath.
                 foreach (var point in polyline)
                 {
-                    path.Add(new Point64((long)(point.X * scale), (long)(point.Y * scale)));
+                    path.Add(new Point64((long)Math.Round(point.X * scale), (long)Math.Round(point.Y * scale)));
                 }
                 paths1.Add(path);
             }
@@ -787,7 +787,7 @@ namespace Talmeren
                 Path64 path = new Path64();
                 foreach (var point in polyline)
                 {
-                    path.Add(new Point64((long)(point.X * scale), (long)(point.Y * scale)));
+                    path.Add(new Point64((long)Math.Round(point.X * scale), (long)Math.Round(point.Y * scale)));
                 }
                 paths2.Add(path);
             }

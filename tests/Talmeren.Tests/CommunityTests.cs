@@ -20,12 +20,12 @@ namespace Talmeren.Tests
         private static readonly PolylineCurve TwoRooms = Host.Poly(0, 0, 6, 0, 6, 2.5, 7, 2.5, 7, 0, 13, 0, 13, 6, 7, 6, 7, 3.5, 6, 3.5, 6, 6, 0, 6);
 
         // Environment (precision 3 decimals = scaling 1000), grid mesh, grid isovist, grid threshold isovist.
-        private static (Mesh grid, GH_Component gti) Chain(PolylineCurve bound)
+        private static (Mesh grid, GH_Component gti) Chain(PolylineCurve bound, double? sizeTolerance = null)
         {
             var env = Host.Solve(new EnvironmentCMP(), null, bound, null, 3).Item(0);
             var grid = (Mesh)Host.Solve(new GridMeshCMP(), env, 1.0).Item(0);
             var gi = Host.Solve(new GridIsovistCMP(), env, grid, null).Item(0);
-            return (grid, Host.Solve(new GridTIsovistCMP(), env, gi, null));
+            return (grid, Host.Solve(new GridTIsovistCMP(), env, gi, sizeTolerance));
         }
 
         private static bool Is(EThreshold t, double x0, double y0, double x1, double y1)
@@ -58,6 +58,11 @@ namespace Talmeren.Tests
             Assert.True(d1.ValidationCount > 0);
             Assert.Equal(d1.ValidationCount, d2.ValidationCount);
             Assert.Equal(d1.ValidationCount, d1.ValidFaceIndices.Count);
+
+            // A size tolerance wider than the doors leaves no threshold in any isovist.
+            var wide = Chain(ThreeRooms, 2).gti;
+            Assert.Empty(wide.Out(2));
+            Assert.Equal(18, wide.Out(3).Count);
         }
 
         [Fact]

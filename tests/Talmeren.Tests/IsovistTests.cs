@@ -144,6 +144,25 @@ namespace Talmeren.Tests
         }
 
         [Fact]
+        public void ThresholdIsovist_ThreeDoors_MirrorImageGivesTheSameDistributedness()
+        {
+            // Room [0,6]² seen from (3,3), with 1-wide doors through 0.2-thick walls into rooms beyond:
+            // right at 0°, top and bottom at x 4.4..5.4 (about ±57.7°).
+            double[] plan = { 0, 0, 4.4, 0, 4.4, -0.2, 3.4, -0.2, 3.4, -2, 6.4, -2, 6.4, -0.2, 5.4, -0.2, 5.4, 0, 6, 0,
+                6, 2.5, 6.2, 2.5, 6.2, 1, 8, 1, 8, 5, 6.2, 5, 6.2, 3.5, 6, 3.5, 6, 6,
+                5.4, 6, 5.4, 6.2, 6.4, 6.2, 6.4, 8, 3.4, 8, 3.4, 6.2, 4.4, 6.2, 4.4, 6, 0, 6 };
+            double[] mirror = Enumerable.Range(0, plan.Length / 2).Reverse().SelectMany(i => new[] { 6 - plan[2 * i], plan[2 * i + 1] }).ToArray();
+            double Distributedness(double[] xy)
+            {
+                var env = Env(Host.Poly(xy));
+                var d = Host.Solve(new DeThresholdIsovistCMP(), Host.Solve(new IsoThresholds(), env, Iso(env, 3, 3)).Item(0));
+                Assert.Equal(3, d.Out(3).Count);
+                return (double)d.Item(7);
+            }
+            Assert.Equal(Distributedness(mirror), Distributedness(plan), 9);
+        }
+
+        [Fact]
         public void Crossline_ThroughDoorway_CrossesItsThreshold()
         {
             var env = Doorway();

@@ -61,6 +61,17 @@ namespace Talmeren.Tests
         }
 
         [Fact]
+        public void PartitionAtTwoDecimalsKeepsAWallFaceWithDecimalsWhereItIs()
+        {
+            // Three rooms 0..12 x 0..5, walls x 3.9..4.1 and 7.9..8.1 with doors at y 2..3, a 1 x 1 table.
+            var plan = Host.Poly(0, 0, 3.9, 0, 3.9, 2, 4.1, 2, 4.1, 0, 7.9, 0, 7.9, 2, 8.1, 2, 8.1, 0, 12, 0,
+                12, 5, 8.1, 5, 8.1, 3, 7.9, 3, 7.9, 5, 4.1, 5, 4.1, 3, 3.9, 3, 3.9, 5, 0, 5);
+            var env = Host.Solve(new EnvironmentCMP(), null, plan, new object[] { Host.Poly(1, 1, 2, 1, 2, 2, 1, 2) }, 2).Item(0);
+            var part = Host.Solve(new CreatePartitionCMP(), env, new object[] { Seg(4, 2, 4, 3), Seg(8, 2, 8, 3) });
+            Assert.Equal(57.4, part.Out(0).Sum(SignedArea), 9);
+        }
+
+        [Fact]
         public void SplitterEndTouchesTheWallOnlyWithinTheDocumentTolerance()
         {
             var rect = Env(Host.Poly(0, 0, 10, 0, 10, 4, 0, 4));
