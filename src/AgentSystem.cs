@@ -51,9 +51,9 @@ namespace Talmeren
             // when a different lenTol is given.
             MinimumDistance = LengthTolerance;
 
-            // Seen-area termination needs the seen polygon, so vision tracking is forced on
-            // whatever trackVision says.
-            if (Termination is SeenAreaTermination)
+            // Seen-area and seen-wall termination need the seen polygon, so vision tracking is
+            // forced on whatever trackVision says.
+            if (Termination is SeenAreaTermination || Termination is SeenWallTerination)
             {
                 TrackVision = true;
             }

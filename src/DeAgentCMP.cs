@@ -35,8 +35,7 @@ namespace Talmeren
             pManager.AddPointParameter("Targets Selected", "TS", "Targets selected by the agent throughout the run", GH_ParamAccess.list);
             pManager.AddGenericParameter("Isovists", "I", "Isovists for each iteration", GH_ParamAccess.list);
 
-            // Registered as an item but filled with a list at index 7.
-            pManager.AddGenericParameter("Threshold Isovists", "TI", "Threshold isovists for each iteration", GH_ParamAccess.item);
+            pManager.AddGenericParameter("Threshold Isovists", "TI", "Threshold isovists for each iteration", GH_ParamAccess.list);
             
             pManager.AddIntegerParameter("Primary Selection Count", "PS", "Number of targets selected by the primary selection", GH_ParamAccess.item);
             pManager.AddIntegerParameter("Secondary Selection Count", "SS", "Number of targets selected by the secondary selection. This happens when no valid targets exist from the primary selection", GH_ParamAccess.item);

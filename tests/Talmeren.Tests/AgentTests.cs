@@ -97,6 +97,9 @@ namespace Talmeren.Tests
             Assert.Equal(t, d.Out(6).Count);
             // Jump movement always reaches its target, so a target is selected every step.
             Assert.Equal(t, (int)d.Item(8) + (int)d.Item(9));
+            // Both agents at once: a branch each of isovists and of threshold isovists.
+            var both = Host.Solve(new DeAgentCMP(), run.Out(1));
+            Assert.Equal(new[] { 2, 2 }, new[] { 6, 7 }.Select(j => both.Params.Output[j].VolatileData.PathCount));
 
             var r = Host.Solve(new GetRunDataCMP(), sys, agent);
             Assert.Equal(new object[] { "NN", "7", "0", (t + 1).ToString() }, new[] { 0, 6, 7, 8 }.Select(j => r.Item(j)));
@@ -156,8 +159,8 @@ namespace Talmeren.Tests
             // After one step each agent has seen 21.625 of 33 (0.655) and 18.25 of 32 wall (0.570).
             Assert.Equal(1, Run(Make(new AreaTerminationCMP(), 0.65), false));
             Assert.Equal(2, Run(Make(new AreaTerminationCMP(), 0.66), false));
-            Assert.Equal(1, Run(Make(new PerimeterTerminationCMP(), 0.56), true));
-            Assert.Equal(2, Run(Make(new PerimeterTerminationCMP(), 0.58), true));
+            Assert.Equal(1, Run(Make(new PerimeterTerminationCMP(), 0.56), false));
+            Assert.Equal(2, Run(Make(new PerimeterTerminationCMP(), 0.58), false));
             Assert.Equal(3, Run(Make(new IterationTerminationCMP(), 3), false));
             Assert.Equal(6, Run(Make(new AreaTerminationCMP(), 2.0), false, 6));
 
