@@ -1,4 +1,5 @@
 using Clipper2Lib;
+using Comuna;
 using Rhino;
 using Rhino.Geometry;
 using Grasshopper.Kernel.Types;

@@ -1,4 +1,5 @@
 using Clipper2Lib;
+using Comuna;
 using QuikGraph;
 using Rhino.Geometry;
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for part of Grasshopper (the visual-scripting host inside Rhino), which is not served
-// here. Written from the plug-in's callers and host-api.md; not Grasshopper's own source.
+// here. Written from the plug-in's callers; not Grasshopper's own source.
 // This file: plug-in loading (component server), the canvas, documents and template files.
 using System.Drawing;
 using System.Globalization;

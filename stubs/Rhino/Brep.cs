@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // Brep (only planar breps from a closed curve), Surface and the Brep surface list.
-// Written from the plug-in's callers and host-api.md section 4.2 (CreatePlanarBreps row).
+// Written from the plug-in's callers.
 
 namespace Rhino.Geometry
 {

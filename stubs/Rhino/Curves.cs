@@ -1,8 +1,8 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // curves (Curve, PolylineCurve, LineCurve, NurbsCurve) and curve measures and regions
-// (PointContainment, AreaMassProperties, CurveBooleanRegions). Written from the plug-in's callers
-// and host-api.md sections 4.2, 4.4 and 4.5. The shared curve helpers (CurveGeometry: vertices of a
-// curve, division, joining) are at the end of this file; boolean regions are in Regions.cs.
+// (PointContainment, AreaMassProperties, CurveBooleanRegions). Written from the plug-in's callers.
+// The shared curve helpers (CurveGeometry: vertices of a curve, division, joining) are at the end
+// of this file; boolean regions are in Regions.cs.
 //
 // Parameterisation: PolylineCurve has parameter i at vertex i; LineCurve has domain [0, length];
 // NurbsCurve stores a full (clamped) knot vector of length ControlPoints + Degree + 1 and no weights.

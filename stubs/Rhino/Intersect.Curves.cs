@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // curve and line intersections of Rhino.Geometry.Intersect.Intersection.
-// Written from the plug-in's callers and host-api.md section 4.3.
+// Written from the plug-in's callers.
 //
 // Curves are handled through their vertices (exact for PolylineCurve, LineCurve and degree-1
 // NurbsCurve, sampled otherwise), segment by segment. Raw hits are then cleaned up the way the

@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // mesh intersections of Rhino.Geometry.Intersect.Intersection (rays, lines, polylines).
-// Written from the plug-in's callers and host-api.md section 4.1. Must be safe to call concurrently.
+// Written from the plug-in's callers. Must be safe to call concurrently.
 //
 // All queries go through the mesh's MeshRayIndex (MeshRayIndex.cs): a uniform XY grid over the
 // mesh triangles, built once per mesh version under a lock and read-only afterwards, so concurrent

@@ -1,7 +1,7 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // the intersection result types of Rhino.Geometry.Intersect and the declaration of the static
 // Intersection class, whose methods live in Intersect.Curves.cs and Intersect.Mesh.cs.
-// Written from the plug-in's callers and host-api.md sections 4.1 and 4.3.
+// Written from the plug-in's callers.
 
 namespace Rhino.Geometry.Intersect
 {

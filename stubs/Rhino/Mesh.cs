@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // indexed meshes (Mesh, MeshFace, MeshPoint, MeshingParameters) and the mesh member collections in
-// Rhino.Geometry.Collections. Written from the plug-in's callers and host-api.md sections 4.1 and 4.5.
+// Rhino.Geometry.Collections. Written from the plug-in's callers.
 //
 // Storage: vertices are kept as doubles (List<Point3d>) and rounded to float only by the vertex
 // indexer; faces are MeshFace values (triangles store D == C); normals are kept as Vector3d, one per

@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // not a RhinoCommon type. The acceleration structure behind the mesh intersections of
-// Intersect.Mesh.cs and Mesh.ClosestMeshPoint, written for the plug-in's callers (host-api.md 4.1):
+// Intersect.Mesh.cs and Mesh.ClosestMeshPoint, written for the plug-in's callers:
 // one floor plan at z = 0 whose walls are vertical triangles, rays and lines at z = 0.
 //
 // The mesh's faces are split into triangles (quads along A–C) and registered in a uniform 2D grid

@@ -1,5 +1,5 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
-// NurbsCurve, the free-form curve of the medial axis (host-api.md section 4.4). Written from the
+// NurbsCurve, the free-form curve of the medial axis. Written from the
 // plug-in's callers.
 
 namespace Rhino.Geometry

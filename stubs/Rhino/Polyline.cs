@@ -1,6 +1,5 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
-// Rhino.Geometry.Polyline, an ordered list of points. Written from the plug-in's callers and
-// host-api.md section 4.2 (Polyline, MergeColinearSegments and ReduceSegments rows).
+// Rhino.Geometry.Polyline, an ordered list of points. Written from the plug-in's callers.
 
 namespace Rhino.Geometry
 {

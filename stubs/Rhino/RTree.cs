@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
-// RTree, a spatial index of points searched with a sphere. Written from the plug-in's callers and
-// host-api.md section 4.5 (RTree row). Searches may run concurrently once the tree is built.
+// RTree, a spatial index of points searched with a sphere. Written from the plug-in's callers.
+// Searches may run concurrently once the tree is built.
 //
 // Not an R-tree inside: the points are kept in a list and, on the first search after an insert, a
 // static k-d tree (median splits cycling X, Y, Z) is built under a lock. The built tree is never

@@ -1,5 +1,5 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
-// the algorithm behind Curve.CreateBooleanRegions (host-api.md section 4.2, CreateBooleanRegions row).
+// the algorithm behind Curve.CreateBooleanRegions.
 // Written from the plug-in's caller, Environment.GetBooleanRegions, which compares region vertices
 // with obstacle vertices exactly (same order, or rotated, via Util.AreCyclicallyEquivalent).
 //

@@ -1,6 +1,6 @@
 // Stand-in for part of RhinoCommon (the Rhino host program's API, which is not served here):
 // the geometric value types (points, vectors, lines, planes, transforms, boxes, rays, spheres, circles).
-// Written from the plug-in's callers and host-api.md section 4.6. Equality is exact component equality.
+// Written from the plug-in's callers. Equality is exact component equality.
 
 namespace Rhino.Geometry
 {

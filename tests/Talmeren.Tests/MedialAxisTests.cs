@@ -7,7 +7,7 @@ using Xunit;
 namespace Talmeren.Tests
 {
     /// <summary>
-    /// Medial axis (J9) and sequestering (J10). The segment Voronoi cells are given as curves, as
+    /// Medial axis and sequestering. The segment Voronoi cells are given as curves, as
     /// Segment Voronoi hands them on: a 10 x 6 rectangle (axis (3,3)-(7,3) with the corner
     /// bisectors) and an L of arm width 4 whose reflex corner (4,4) bends the axis into two
     /// parabolas meeting the corner bisector y = x at P = (8 - √32, 8 - √32).
@@ -70,7 +70,7 @@ namespace Talmeren.Tests
         static HashSet<string> Pairs(GH_Component de) => new(de.Out(2).Zip(de.Out(3), (s, t) => $"{Math.Min((int)s, (int)t)}-{Math.Max((int)s, (int)t)}"));
 
         [Fact]
-        public void J9_SegmentVoronoi_FindsItsScript_AndEndsAtTheEngineWarning()
+        public void SegmentVoronoi_FindsItsScript_AndEndsAtTheEngineWarning()
         {
             var env = Host.Solve(new EnvironmentCMP(), null, Host.Poly(0, 0, 10, 0, 10, 6, 0, 6), null, 0);
             var sv = Host.Solve(new SegmentVoronoiCMP(), (object)env.Out(5).ToArray());
@@ -79,7 +79,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J9_Rectangle_PartsGraphCircleAndOffset()
+        public void Rectangle_PartsGraphChordsCircleOffsetAndCellSite()
         {
             var ma = Rectangle();
             Assert.Empty(ma.Errors());
@@ -115,7 +115,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J9_LShape_ParabolasFromTheReflexCorner_CircleTouchesWallAndCorner()
+        public void LShape_ParabolasFromTheReflexCorner_CircleTouchesWallAndCorner()
         {
             var ma = LShape();
             var kinds = ma.Out(1).Select(Kind).ToList();
@@ -133,7 +133,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J9_Condense_EachFlagItsOwnPass_AndAllThreeComeOutWhole()
+        public void Condense_EachFlagItsOwnPass_ClustersAlongEdgesBothWays_AndAllThreeComeOutWhole()
         {
             var ma = LShape().Item(0);
             int Count(bool cv, bool cx, bool cl) => Host.Solve(new DeMedialAxisCMP(), Host.Solve(new CondenseMACMP(), ma, cv, cx, cl).Item(0)).Out(1).Count;
@@ -150,7 +150,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J10_Sequester_OneEntrance_ReachRule_AndNoLimit()
+        public void Sequester_OneEntrance_ReachRule_AndNoLimit()
         {
             var ma = Rectangle();
             int l1 = Id(ma, 1, 1.2), l2 = Id(ma, 1, 4.8), m = Id(ma, 5, 3), r1 = Id(ma, 9, 1.2);
@@ -180,7 +180,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J10_SeqGraph_DeconstructAndLayout()
+        public void SequesterStructure_DeconstructAndLayout()
         {
             var ma = Rectangle();
             int l1 = Id(ma, 1, 1.2), l2 = Id(ma, 1, 4.8), m = Id(ma, 5, 3);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Talmeren.Tests
 {
-    /// <summary>Swiss Dwellings jobs (J14 reading, J15 floor geometry) and J17 CSV export, run as the host runs them.</summary>
+    /// <summary>Swiss Dwellings reading and floor geometry, and CSV export, run as the host runs them.</summary>
     public class SwissDwellingsTests
     {
         static string Sample([CallerFilePath] string here = "") =>
@@ -21,7 +21,7 @@ namespace Talmeren.Tests
             Host.Solve(new DeconstructSwissDwellingBuildingCMP(), Host.Solve(new GetBuildingFromIDCMP(), reader, buildingId).Item(0)).Out(1);
 
         [Fact]
-        public void J14_OriginalFormat_ReaderBuildingFloorUnitElement()
+        public void OriginalFormat_ReaderBuildingFloorUnitElement()
         {
             var reader = Host.Solve(new CreateSwissDwellingsReaderCMP(), true, false, Sample());
             Assert.Equal(new object[] { 1001, 1002 }, reader.Out(1));
@@ -45,7 +45,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J14_ModifiedFormat_ReadsGeomZoningRoomType_AndKeepsBuildingRowRangesApart()
+        public void ModifiedFormat_ReadsGeomZoningRoomType_AndKeepsBuildingRowRangesApart()
         {
             string csv = Path.GetTempFileName();
             File.WriteAllText(csv,
@@ -66,7 +66,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J14_UniqueValues_SkipsBlanks_AndReportsAMissingColumn()
+        public void UniqueValues_SkipsBlanks_AndReportsAMissingColumn()
         {
             var uv = Host.Solve(new GetUniqueValuesCSVCMP(), Sample(), "unit_id");
             Assert.Equal(new[] { "101.0", "102.0", "103.0", "201.0" }, uv.Out(0).Cast<string>().OrderBy(s => s));
@@ -77,7 +77,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J15_ProcessFloorGeometry_GivesOuterAndInnerBoundariesAndObstacles()
+        public void ProcessFloorGeometry_GivesOuterAndInnerBoundariesAndObstacles()
         {
             var reader = Host.Solve(new CreateSwissDwellingsReaderCMP(), true, false, Sample()).Item(0);
             var floors = Floors(reader, 1001).Select(f => Host.Solve(new ProcessSDFloorGeometryCMP(), f)).ToList();
@@ -101,7 +101,7 @@ namespace Talmeren.Tests
         }
 
         [Fact]
-        public void J17_ExportCsv_WritesHeaderAndEscapedRows_OnlyWhenWriteIsTrue()
+        public void ExportCsv_WritesHeaderAndEscapedRows_OnlyWhenWriteIsTrue()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);

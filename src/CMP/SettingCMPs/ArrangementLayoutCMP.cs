@@ -1,4 +1,5 @@
 using Grasshopper.Kernel;
+using Microsoft.Msagl.Drawing;
 using QuikGraph.Algorithms;
 using Rhino.Geometry;
 using System;
