@@ -94,14 +94,14 @@ namespace Talmeren
             var cLines = new List<Line>();
             // Throws when the isovist has no points, because maxLenIdx is still -1.
             cLines.Add(lines[maxLenIdx]);
-            var lRet = new Line();
+            var lRet = lines[maxLenIdx];
             maxLen = double.MinValue;
             for (int l = 0; l < lines.Count; l++)
             {
                 var len = lens[l];
                 var lin = lines[l];
                 // Skips the longest line so the second-longest is chosen; with only one candidate,
-                // lRet stays a default Line and the target is its end point.
+                // lRet stays the longest line.
                 if (l != maxLenIdx)
                 {
                     if (len > maxLen)

@@ -64,9 +64,9 @@ namespace Talmeren
                 {
                     using (var ms = new System.IO.MemoryStream(iconData))
                     {
-                        // The bitmap is returned while its stream is being disposed at the end of
-                        // the using block.
-                        return new System.Drawing.Bitmap(ms);
+                        // A copy is returned, since the stream is disposed at the end of the using
+                        // block.
+                        return new System.Drawing.Bitmap(new System.Drawing.Bitmap(ms));
                     }
                 }
                 else

@@ -102,10 +102,9 @@ namespace Talmeren
                 else
                     targetExtendLine = new Line(agent.Pos, closerFarPt);
 
-                // With a negative Fraction the length times Fraction is negative, so the point
-                // falls behind the agent, away from closerPt. With Fraction 0.5 and a 400 cm line,
-                // the target sits 200 cm from the agent.
-                double targetParam = targetExtendLine.Length * Fraction;
+                // A negative Fraction measures towards closerPt. With Fraction 0.5 and a 400 cm
+                // line, the target sits 200 cm from the agent.
+                double targetParam = targetExtendLine.Length * Math.Abs(Fraction);
                 // Ends are pulled in by two tolerances so the target never lands exactly on the
                 // agent or on the boundary.
                 if (Fraction == 0) targetParam += systemAgent.Environment.LengthTol * 2;

@@ -181,6 +181,7 @@ namespace Talmeren
                 Segments.Add(segment);
             }
 
+            Name = toCopy.Name;
             PrecisionScaling = toCopy.PrecisionScaling;
             LengthTol = toCopy.LengthTol;
             AngleTol = toCopy.AngleTol;
@@ -358,9 +359,9 @@ namespace Talmeren
                 var lengthToEnvA = unitDirA *= LengthTol;
                 var visionRayPointA = c.Pos + lengthToEnvA;
                 var hitDistA = Intersection.MeshRay(BarrierMesh, new Ray3d(visionRayPointA, unitDirA), out _);
-                // A returned parameter of zero is treated as no hit, and the line is then capped
-                // at maxRadius.
-                if (hitDistA == 0) hitDistA = maxRadius / unitDirA.Length;
+                // A returned parameter of zero or less (a miss) is treated as no hit, and the
+                // line is then capped at maxRadius.
+                if (hitDistA <= 0) hitDistA = maxRadius / unitDirA.Length;
                 var cornerALine = visionRayPointA + unitDirA * hitDistA;
 
                 var unitDirB = new Vector3d(c.DirectionB);
@@ -369,7 +370,7 @@ namespace Talmeren
                 var visionRayPointB = c.Pos + lengthToBCorner;
                 var hitDistB = Intersection.MeshRay(BarrierMesh, new Ray3d(visionRayPointB, unitDirB),
                     out _);
-                if (hitDistB == 0) hitDistB = maxRadius / unitDirB.Length;
+                if (hitDistB <= 0) hitDistB = maxRadius / unitDirB.Length;
                 var cornerBLine = visionRayPointB + unitDirB * hitDistB;
 
                 visibilityThresholds.Add(new Line(c.Pos, cornerALine));

@@ -72,17 +72,22 @@ namespace Talmeren
             _ = DA.GetData(3, ref precisionScaling);
             _ = DA.GetData(4, ref angleTolerance);
 
-            // The return value is ignored, so a curve that is not a polyline gives a default
-            // Polyline to the Environment constructor.
-            _ = bCurve.TryGetPolyline(out Polyline boundPoly);
+            if (!bCurve.TryGetPolyline(out Polyline boundPoly))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Boundary must be a polyline");
+                return;
+            }
             List<Polyline> objsPolys = new List<Polyline>();
             foreach (var c in objList)
             {
-                // Null obstacle curves are skipped; non-null ones are added even when the polyline
-                // conversion fails.
+                // Null obstacle curves are skipped.
                 if (c is not null)
                 {
-                    _ = c.TryGetPolyline(out Polyline objPoly);
+                    if (!c.TryGetPolyline(out Polyline objPoly))
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Obstacles must be polylines");
+                        return;
+                    }
                     objsPolys.Add(objPoly);
                 }
             }

@@ -48,7 +48,7 @@ namespace Talmeren
             }
 
             //Check if origin is inside boundary
-            if (enviro.Bound.ToPolylineCurve().Contains(origin, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelRelativeTolerance) != PointContainment.Inside)
+            if (enviro.Bound.ToPolylineCurve().Contains(origin, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance) != PointContainment.Inside)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Origin outside boundary");
                 return;
@@ -57,7 +57,7 @@ namespace Talmeren
             //Check if origin is inside an obstacle
             foreach (Polyline obi in enviro.Obstacles)
             {
-                if (obi.ToPolylineCurve().Contains(origin, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelRelativeTolerance) == PointContainment.Inside)
+                if (obi.ToPolylineCurve().Contains(origin, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance) == PointContainment.Inside)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Origin inside obstacle");
                     return;

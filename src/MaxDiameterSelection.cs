@@ -64,10 +64,9 @@ namespace Talmeren
                 // scan points.
                 int count = Math.Max(4, (int)Math.Round(line.Length / distanceToTopPoint));
                 var length = line.Length / count;
-                // The loop stops at count - 1, so the last interior division point is skipped
-                // along with both ends. With count 4 it adds only points at 1/4 and 2/4 of the
-                // length.
-                for (int i = 1; i < count - 1; i++)
+                // Both ends are skipped. With count 4 it adds the points at 1/4, 2/4 and 3/4 of
+                // the length.
+                for (int i = 1; i < count; i++)
                 {
                     var pos = length * i;
                     var newPoint = line.PointAtLength(pos);
@@ -79,9 +78,9 @@ namespace Talmeren
             #region 1.a add points along each isovist radius at the chosen fraction
             foreach (var isoPoint in tIso.Isovist.IsoPoints)
             {
-                // PointAtLength takes Fraction times the radius length, so a negative Fraction
-                // gives a negative length along the radius.
-                points.Add(isoPoint.Radii.PointAtLength(Fraction * isoPoint.Radii.Length));
+                // PointAtLength takes the size of Fraction times the radius length, so the point
+                // stays on the radius.
+                points.Add(isoPoint.Radii.PointAtLength(Math.Abs(Fraction) * isoPoint.Radii.Length));
             }
             #endregion
 

@@ -26,10 +26,9 @@ namespace Talmeren
             {
                 if (isoPt.OccludesLeft || isoPt.OccludesRight)
                 {
-                    // With Fraction 0 the parameter becomes negative, so the point lies slightly
-                    // before the edge start.
+                    // With Fraction 0 the point is nudged two tolerances into the edge.
                     double param = isoPt.OccludingEdge.Length * Fraction;
-                    if (Fraction == 0) param -= systemAgent.Environment.LengthTol * 2;
+                    if (Fraction == 0) param += systemAgent.Environment.LengthTol * 2;
                     else if (Fraction == 1 || Fraction == -1) param -= systemAgent.Environment.LengthTol * 2;
 
                     Point3d pointOnCurve = isoPt.OccludingEdge.PointAtLength(param);

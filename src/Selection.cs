@@ -227,7 +227,7 @@ namespace Talmeren
                 double stepSize = length / numPoints;
 
                 // Generate evenly spaced points along the line
-                for (int i = 1; i < numPoints -1; i++)
+                for (int i = 1; i < numPoints; i++)
                 {
                     double pointLength = stepSize * i;
                     Point3d pt = l.PointAtLength(pointLength);

@@ -194,7 +194,7 @@ namespace Talmeren
                         loop.Remove(curL);
                         loop.Remove(crnt);
                         curL = null;
-                        foreach (var p in visited)
+                        foreach (var p in visited.ToList())
                             visited[p.Key] = 0;
                         loop.AddRange(bench);
                         bench.Clear();
@@ -597,8 +597,8 @@ namespace Talmeren
             double angleSize = 360.0 / sortedPlanes.Count;
 
             List<double> perfectAngleDiff = new List<double>();
-            for (double i = angleSize; i <= 360; i += angleSize)
-                perfectAngleDiff.Add(i);
+            for (int i = 1; i <= sortedPlanes.Count; i++)
+                perfectAngleDiff.Add(angleSize * i);
 
             List<double> planeAngleDiff = new List<double>();
             for (int i = 1; i < sortedPlanes.Count; i++)
@@ -798,8 +798,8 @@ namespace Talmeren
             }
 
             List<Line> longestLines = new List<Line>() { maxAxials[maxIndex] };
-            axialXs = new List<int>();
-            potencies = new List<double>();
+            axialXs = new List<int>() { maxDoorXList[maxIndex] };
+            potencies = new List<double>() { maxPotencyList[maxIndex] };
             for (int i = 0; i < maxAxials.Count; i++)
             {
                 double d = maxLengths[i];

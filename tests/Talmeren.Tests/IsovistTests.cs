@@ -51,6 +51,18 @@ namespace Talmeren.Tests
             Assert.Equal(16, ((Mesh)e.Item(4)).Faces.Count);
         }
 
+        // A smooth closed curve through the points, as boundary or as obstacle.
+        [Fact]
+        public void Environment_CurveThatIsNoPolyline_IsAnError()
+        {
+            var blob = NurbsCurve.CreateFromFitPoints(new[] { new Point3d(4, 2, 0), new Point3d(6, 3, 0), new Point3d(5, 4, 0) }, 0.01, true);
+            var b = Host.Solve(new EnvironmentCMP(), null, blob, null, 3);
+            Assert.Equal("Boundary must be a polyline", b.Errors().Single());
+            var o = Host.Solve(new EnvironmentCMP(), null, Rect(0, 0, 10, 6), new object[] { Rect(1, 1, 2, 2), blob }, 3);
+            Assert.Equal("Obstacles must be polylines", o.Errors().Single());
+            Assert.Empty(o.Out(0));
+        }
+
         [Fact]
         public void Environment_LRoom_MergesColinearPointAndMakesTheReflexCornerConvex()
         {
