@@ -237,7 +237,7 @@ namespace Talmeren
             ChordB = toCopy.ChordB;
         }
         /// <summary>
-        /// t is the raw curve parameter returned by ClosestPoint, not the normalised 0..1 value
+        /// t is the curve parameter returned by ClosestPoint, stored as the normalised 0..1 value
         /// used by GetMaxCircle.
         /// </summary>
         public MAPosition GetMAPosition(Point3d pt, string name = "NN")
@@ -258,7 +258,7 @@ namespace Talmeren
                 offset = -offset;
             }
 
-            return new MAPosition(name, ID, t, offset);
+            return new MAPosition(name, ID, Medial.Domain.NormalizedParameterAt(t), offset);
         }
 
         public virtual double GetRadialRatio()
@@ -354,7 +354,7 @@ namespace Talmeren
                 return Circle.Unset;
             }
 
-            var center = Medial.PointAt(t * Medial.GetLength());
+            var center = Medial.PointAt(Medial.Domain.ParameterAt(t));
 
             lineA = new Line(center, ConvexA.Pos);
             lineB = new Line(center, ConvexB.Pos);
@@ -436,7 +436,7 @@ namespace Talmeren
     {
         // Convex Corner
         public Corner Convex { get; }
-        public Line Line { get; }
+        public Line Line { get; private set; }
 
         // Constructor for Convex-Line Part
         public ConvexLinePart(int id, Line line, ConvexCell cellA, MACell cellB, Curve maCurve) : base(id, cellA, cellB, maCurve)
@@ -494,7 +494,7 @@ namespace Talmeren
                 return Circle.Unset;
             }
 
-            var center = Medial.PointAt(t * Medial.GetLength());
+            var center = Medial.PointAt(Medial.Domain.ParameterAt(t));
 
             // The radius is the distance from the centre to the infinite line through the wall.
             lineA = new Line(Line.ClosestPoint(center, true), center);
@@ -552,9 +552,7 @@ namespace Talmeren
         public override void FlipDirection()
         {
             base.FlipDirection();
-            // Line is a struct returned from a get-only property, so this flips a temporary copy
-            // and the stored Line keeps its direction.
-            Line.Flip();
+            Line = new Line(Line.To, Line.From);
         }
     }
 
@@ -565,8 +563,8 @@ namespace Talmeren
     public class ConcavePart : MAPart
     {
         public Corner Concave { get; }
-        public Line LineA { get; }
-        public Line LineB { get; } 
+        public Line LineA { get; private set; }
+        public Line LineB { get; private set; }
 
         // Constructor ConcavePart
         public ConcavePart(int id, Corner concave, Line lineA, Line lineB, MACell cellA, MACell cellB, Curve maCurve) : base(id, cellA, cellB, maCurve) 
@@ -604,7 +602,7 @@ namespace Talmeren
                 return Circle.Unset;
             }
 
-            var center = Medial.PointAt(t * Medial.GetLength());
+            var center = Medial.PointAt(Medial.Domain.ParameterAt(t));
 
             lineA = new Line(LineA.ClosestPoint(center, true), center);
             lineB = new Line(LineB.ClosestPoint(center, true), center);
@@ -667,11 +665,8 @@ namespace Talmeren
         public override void FlipDirection()
         {
             base.FlipDirection();
-
-            // These flips act on copies returned by the properties, as LineA and LineB are
-            // get-only struct values.
-            LineA.Flip();
-            LineB.Flip();
+            LineA = new Line(LineA.To, LineA.From);
+            LineB = new Line(LineB.To, LineB.From);
         }
     }
 
@@ -681,9 +676,9 @@ namespace Talmeren
     /// </summary>
     public class LineLinePart : MAPart
     {
-        public Line LineA { get; }
+        public Line LineA { get; private set; }
 
-        public Line LineB { get; }
+        public Line LineB { get; private set; }
 
         public LineLinePart(int id, Line lineA, Line lineB, MACell cellA, MACell cellB, Curve maCurve) : base(id, cellA, cellB, maCurve)
         {
@@ -722,7 +717,7 @@ namespace Talmeren
                 return Circle.Unset;
             }
 
-            var center = Medial.PointAt(t * Medial.GetLength());
+            var center = Medial.PointAt(Medial.Domain.ParameterAt(t));
 
             lineA = new Line(LineA.ClosestPoint(center, true), center);
             lineB = new Line(LineB.ClosestPoint(center, true), center);
@@ -781,8 +776,8 @@ namespace Talmeren
         public override void FlipDirection()
         {
             base.FlipDirection();
-            LineA.Flip();
-            LineB.Flip();
+            LineA = new Line(LineA.To, LineA.From);
+            LineB = new Line(LineB.To, LineB.From);
         }
     }
 

@@ -91,8 +91,8 @@ namespace Talmeren
         }
 
         /// <summary>
-        /// Keeps only sequence-graph vertices that have a part here. An edge is kept when its
-        /// source is known.
+        /// Keeps only sequence-graph vertices that have a part here. An edge is kept when both
+        /// its ends are known.
         /// </summary>
         public MedialAxis(MedialAxis MA, SeqGraph seqGraph)
         {
@@ -109,7 +109,7 @@ namespace Talmeren
             Graph.AddVertexRange(Graph.Vertices);
             foreach (Edge<int> edge in seqGraph.Edges)
             {
-                if (MA.VertexPartDic.ContainsKey(edge.Source))
+                if (MA.VertexPartDic.ContainsKey(edge.Source) && MA.VertexPartDic.ContainsKey(edge.Target))
                 {
                    Graph.AddEdge(new Edge<int>(edge.Source, edge.Target));
                 }
@@ -252,9 +252,9 @@ namespace Talmeren
                                     // After this flip, the medial segment starts at the concave
                                     // corner, because only the To end was concave.
                                     if (isPtConcave2) medialSegment.Flip();
-                                    // If both ends are concave corners, the corner at the From end
-                                    // is used.
-                                    Corner concaveCorner = conCorner1 ?? conCorner2;
+                                    // If both ends are concave corners, the corner at the To end
+                                    // is used, where the flipped segment starts.
+                                    Corner concaveCorner = conCorner2 ?? conCorner1;
                                     // The ID is the current vertex count, and the part is added
                                     // right after it is made. On a fresh graph this gives the IDs
                                     // 0, 1, 2 and so on, with no repeats.

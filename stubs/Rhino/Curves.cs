@@ -22,7 +22,7 @@ namespace Rhino.Geometry
     public abstract class Curve : GeometryBase
     {
         /// <summary>The parameter interval of the curve.</summary>
-        internal abstract Interval Domain { get; }
+        public abstract Interval Domain { get; }
 
         /// <summary>Whether the curve's end point equals its start point (base: within ZeroTolerance).</summary>
         public virtual bool IsClosed => PointAtStart.DistanceTo(PointAtEnd) <= RhinoMath.ZeroTolerance;
@@ -156,7 +156,7 @@ namespace Rhino.Geometry
             Points = new Polyline(points);
         }
 
-        internal override Interval Domain => new Interval(0, Math.Max(0, Points.Count - 1));
+        public override Interval Domain => new Interval(0, Math.Max(0, Points.Count - 1));
 
         public override bool IsClosed => Points.IsClosed;
 
@@ -292,7 +292,7 @@ namespace Rhino.Geometry
             _domain = domain;
         }
 
-        internal override Interval Domain => _domain;
+        public override Interval Domain => _domain;
 
         public override bool IsClosed => false;
 

@@ -193,7 +193,7 @@ namespace Rhino.Geometry
         // Evaluation
         // ------------------------------------------------------------------------------------
 
-        internal override Interval Domain => new Interval(Knots[Degree], Knots[ControlPoints.Length]);
+        public override Interval Domain => new Interval(Knots[Degree], Knots[ControlPoints.Length]);
 
         public override Point3d PointAtStart => ControlPoints[0];
         public override Point3d PointAtEnd => ControlPoints[ControlPoints.Length - 1];

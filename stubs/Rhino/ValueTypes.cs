@@ -180,6 +180,12 @@ namespace Rhino.Geometry
         public double Min => T0 <= T1 ? T0 : T1;
         public double Max => T0 <= T1 ? T1 : T0;
 
+        /// <summary>The parameter at a normalised value: 0 gives T0, 1 gives T1.</summary>
+        public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
+
+        /// <summary>The normalised value of a parameter: T0 gives 0, T1 gives 1.</summary>
+        public double NormalizedParameterAt(double intervalParameter) => (intervalParameter - T0) / (T1 - T0);
+
         public override string ToString() => FormattableString.Invariant($"{T0},{T1}");
     }
 

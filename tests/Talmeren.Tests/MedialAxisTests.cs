@@ -128,6 +128,8 @@ namespace Talmeren.Tests
             var c = (Circle)mc.Item(0);
             Assert.Equal(c.Center.Y, c.Radius, 3);                                  // tangent to the wall y = 0
             Assert.Equal(c.Radius, c.Center.DistanceTo(new Point3d(4, 4, 0)), 3); // through the corner
+            // The parameter is a fraction of the axis: 1 is its end, on the corner bisector.
+            Assert.Equal(cl.Medial.PointAtEnd, ((Circle)Host.Solve(new MaxCircleCMP(), cl, 1.0).Item(0)).Center);
             var off = Host.Solve(new OffsetMAPartCMP(), cl, 0.5);
             Assert.True(((Curve)off.Item(1)).PointAtMid.Y < c.Center.Y);
         }

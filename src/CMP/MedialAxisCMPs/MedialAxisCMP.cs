@@ -80,9 +80,11 @@ namespace Talmeren.CMP.MedialAxisCMPs
                 if (cell != null)
                 {
                     Polyline cellPoly;
-                    // The return value of TryGetPolyline is ignored, so a curve that is not a
-                    // polyline still adds whatever polyline the call leaves behind.
-                    cell.TryGetPolyline(out cellPoly);
+                    if (!cell.TryGetPolyline(out cellPoly))
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Cells must be polylines");
+                        return;
+                    }
                     cellPLines.Add(cellPoly);
                 }
             }
