@@ -248,6 +248,7 @@ namespace Talmeren
                     List<Rhino.Geometry.Polyline> outPolylines;
                     Setting new_set = new Setting(string.Join("_", names), Util.PolygonToPolyline(polygon, out outPolylines), has_root);
                     AddVertex(new_set);
+                    if (has_root) this.root = new_set;
 
                     // reconnect lost edges
                     while (in_edges.Count != 0)
@@ -317,8 +318,8 @@ namespace Talmeren
         }
 
         /// <summary>
-        /// Settings are re-added in lookup order, so each copy gets the next free index. Edges are
-        /// then matched by index, which assumes the source's keys run 0..n-1 in enumeration order.
+        /// Settings are re-added in lookup order, so each copy gets the next free index; the copy of
+        /// the root stays the root. Edges are then matched by index, which assumes the source's keys run 0..n-1 in enumeration order.
         /// Copied edges keep Determined but are never marked Inverted.
         /// </summary>
         public Arrangement(Arrangement toCopy, bool copyVerticesOnly = false)
@@ -328,6 +329,7 @@ namespace Talmeren
             {
                 Setting copy = new Setting(pair.Value);
                 AddVertex(copy);
+                if (pair.Value == toCopy.root) root = copy;
             }
 
             if (!copyVerticesOnly)

@@ -104,8 +104,7 @@ namespace Talmeren
             Logs.Add($"Assigning cells to spaces took: {stopwatch.Elapsed.TotalSeconds} seconds");
 
             stopwatch.Restart();
-            // Access edges are never computed here, so SettingAccess has vertices but no edges
-            // unless one of the access methods is called.
+            ComputeSettingAccess();
             ComputeSettingVisionParallel();
             stopwatch.Stop();
             Logs.Add($"ComputeVision took: {stopwatch.Elapsed.TotalSeconds} seconds");
@@ -286,8 +285,8 @@ namespace Talmeren
                     double minInBetweenSqDist = double.MaxValue;
                     Line shortestLine = Line.Unset;
                     Line shortestInBetween = Line.Unset;
-                    // The counters and minima are shared across parallel iterations without
-                    // locking.
+                    // The counters and minima are shared across parallel iterations, so they are
+                    // updated under a lock.
                     Parallel.ForEach(settPairA.BoundaryCells, options, cellA =>
                     {
                         foreach (var cellB in settPairB.BoundaryCells)
@@ -300,24 +299,27 @@ namespace Talmeren
                             {
                                 int visionBetween = Intersection.MeshLine(settMesh, currLine).Length;
                                 var currSqDistance = cellA.Position.DistanceToSquared(cellB.Position);
-                                cellEdgeCount++;
+                                lock (options)
+                                {
+                                    cellEdgeCount++;
 
-                                if (currSqDistance < minSqDistance)
-                                {
-                                    minSqDistance = currSqDistance;
-                                    shortestLine = new Line(cellA.Position, cellB.Position);
-                                }
+                                    if (currSqDistance < minSqDistance)
+                                    {
+                                        minSqDistance = currSqDistance;
+                                        shortestLine = new Line(cellA.Position, cellB.Position);
+                                    }
 
-                                if (visionBetween < minInBetween)
-                                {
-                                    minInBetween = visionBetween;
-                                    minInBetweenSqDist = currSqDistance;
-                                    shortestInBetween = new Line(cellA.Position, cellB.Position);
-                                }
-                                else if (visionBetween == minInBetween && currSqDistance < minInBetweenSqDist)
-                                {
-                                    minInBetweenSqDist = currSqDistance;
-                                    shortestInBetween = new Line(cellA.Position, cellB.Position);
+                                    if (visionBetween < minInBetween)
+                                    {
+                                        minInBetween = visionBetween;
+                                        minInBetweenSqDist = currSqDistance;
+                                        shortestInBetween = new Line(cellA.Position, cellB.Position);
+                                    }
+                                    else if (visionBetween == minInBetween && currSqDistance < minInBetweenSqDist)
+                                    {
+                                        minInBetweenSqDist = currSqDistance;
+                                        shortestInBetween = new Line(cellA.Position, cellB.Position);
+                                    }
                                 }
                             }
                         }
@@ -401,10 +403,18 @@ namespace Talmeren
                                     // Edges built here carry unit distance and count and no
                                     // in-between line, so the InBetweenDistance weight would read
                                     // the length of Line.Unset.
-                                    var accessPair = new SAccess(settA, settB, access, 1, Line.Unset, 1);
-                                    SettingAccess.AddEdge(accessPair);
-                                    var accessPair2 = new SAccess(settB, settA, access, 1, Line.Unset, 1);
-                                    SettingAccess.AddEdge(accessPair2);
+                                    // The graph is shared by the parallel tasks, so one task at a
+                                    // time adds the pair, once.
+                                    lock (options)
+                                    {
+                                        if (!SettingAccess.ContainsEdge(settA, settB))
+                                        {
+                                            var accessPair = new SAccess(settA, settB, access, 1, Line.Unset, 1);
+                                            SettingAccess.AddEdge(accessPair);
+                                            var accessPair2 = new SAccess(settB, settA, access, 1, Line.Unset, 1);
+                                            SettingAccess.AddEdge(accessPair2);
+                                        }
+                                    }
                                     foundAccessEdge = true;
                                     return;
                                 }
@@ -721,8 +731,8 @@ namespace Talmeren
         {
             var seq = Arrangement.GetSequestered(sett);
             // The setting itself is not added here, unlike in GetInnerVision, so -1 is returned
-            // when exactly one member is sequestered.
-            if (seq.Count == 1)
+            // when no member is sequestered.
+            if (seq.Count == 0)
             {
                 return -1;
             }

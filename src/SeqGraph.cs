@@ -369,12 +369,11 @@ namespace Talmeren
             foreach (var node in geometryGraph.Nodes)
             {
                 var boundingBox = node.BoundingBox;
-                // This is the node centre, despite the name. The cast to float drops precision
-                // before the coordinates become Point3d values.
+                // This is the node centre, despite the name.
                 var bottomLeft = boundingBox.Center;
 
                 if (node.UserData is int vertexID)
-                    verticesDictionary[vertexID] = new((float)bottomLeft.X, (float)bottomLeft.Y, 0);
+                    verticesDictionary[vertexID] = new(bottomLeft.X, bottomLeft.Y, 0);
             }
 
             // Move the layout to origin

@@ -196,7 +196,8 @@ namespace Talmeren
                     }
                     foreach (var edge in inEdges)
                     {
-                        if (!visited.Contains(edge.Source))
+                        // The edge from Root is fixed already and runs the right way.
+                        if (!visited.Contains(edge.Source) && edge.Source != Root)
                         {
                             // The edge points the wrong way and has already been fixed. Flipping
                             // it would contradict an earlier assignment, so this throws instead.
@@ -705,9 +706,8 @@ namespace Talmeren
             {
                 var label = settingPair.Key;
                 var maPosition = settingPair.Value;
-                // Two different labels that land on the same PartID make Add throw a duplicate-key
-                // error.
-                vertexLabelDic.Add(maPosition.PartID, label);
+                // Of two labels that land on the same PartID, the later one names the vertex.
+                vertexLabelDic[maPosition.PartID] = label;
             }
 
             // Create a list of vertexID pairs that have to be reachable (based on rules)

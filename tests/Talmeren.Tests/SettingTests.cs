@@ -141,6 +141,11 @@ namespace Talmeren.Tests
             var deep = Arrange(Lines().Append(Ln(9, 5, 1.5, 7)).ToArray());
             var a = deep.Vertices.Single(v => v.Name == "A");
             Assert.Equal((4, 3), (a.Level, a.ParentIndex));
+
+            // A root reaching up to y = 3, touching A, and A->root as well: the merged setting is the root.
+            var tall = Host.Solve(new RootSettingCMP(), Rect(0, 0, 10, 3)).Item(0);
+            var rooted = (Arrangement)Host.Solve(new SettingArrangementCMP(), "plan", tall, Rooms(), Lines().Append(Ln(1, 5, 1, 1)).ToArray()).Item(1);
+            Assert.Equal(new[] { "root_A2 L1", "B0 L2", "C1 L3" }, rooted.Vertices.Select(v => $"{v.Name}{v.Index} L{v.Level}"));
         }
 
         private static (Perception, Dictionary<string, Setting>) Perceive()
@@ -186,6 +191,8 @@ namespace Talmeren.Tests
 
             Assert.Equal(20 / 30.0 + 10 / 18.0, (double)Host.Solve(new InnerMeasuresCMP(), p, s["B"]).Item(0), 9);
             Assert.Equal(-1.0, Host.Solve(new InnerMeasuresCMP(), p, s["A"]).Item(0));
+            // B and C share a room, so access joins them: C is one step from B.
+            Assert.Equal(1.0, p.GetInnerDistance(s["B"], DistanceType.DiscreteSteps));
         }
     }
 }
