@@ -333,7 +333,8 @@ namespace Talmeren
             Point3d pos = rayPosition + dir; // avoid first hit with itself.
 
             double param = Intersection.MeshRay(meshObstacle, new Ray3d(pos, dir), out int[] hitFaceIds);
-            if (param < 0)
+            // A miss, or a hit farther than maxLength from rayPosition, is no hit.
+            if (param < 0 || dir.Length * (param + 1) > maxLength)
             {
                 hit = Point3d.Unset;
                 return false;
@@ -491,11 +492,11 @@ namespace Talmeren
                 // Start the process
                 process.Start();
 
-                // Read the standard output and error streams
+                // Read the standard output and error streams; stderr is read alongside stdout, so
+                // neither pipe can fill up and block the process.
+                var errorsRead = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                // Stdout is read to the end before stderr. A process that fills the stderr pipe
-                // first could block here.
-                string errors = process.StandardError.ReadToEnd();
+                string errors = errorsRead.Result;
 
                 // Wait for the process to exit
                 process.WaitForExit();

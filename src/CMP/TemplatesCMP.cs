@@ -47,7 +47,9 @@ namespace Talmeren.CMP
                 {
                     using (var ms = new System.IO.MemoryStream(iconData))
                     {
-                        return new System.Drawing.Bitmap(ms);
+                        // A copy is returned, since the stream is disposed at the end of the using
+                        // block.
+                        return new System.Drawing.Bitmap(new System.Drawing.Bitmap(ms));
                     }
                 }
                 else

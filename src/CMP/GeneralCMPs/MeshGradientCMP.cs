@@ -93,9 +93,8 @@ namespace Talmeren.CMP.GeneralCMPs
         {
             GH_Gradient grad = new GH_Gradient();
 
-            // The index wraps modulo 10, e.g. 12 picks Viridis. A negative index leaves a negative
-            // remainder that matches no case, giving a gradient with no grips.
-            switch (index % 10)
+            // The index wraps modulo 10, e.g. 12 picks Viridis and -1 the last preset.
+            switch ((index % 10 + 10) % 10)
             {
                 case 0: // Thermal
                     grad.AddGrip(0.0, System.Drawing.Color.Black);
