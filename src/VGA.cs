@@ -53,7 +53,7 @@ namespace Talmeren
             AddVertexRange(Enumerable.Range(0, Points.Count));
 
             // Create rtree
-            var rtree = new RTree();
+            using var rtree = new RTree();
 
             for (int i = 0; i < Points.Count; i++)
             {

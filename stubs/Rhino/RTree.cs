@@ -19,7 +19,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A spatial index of points with integer ids.</summary>
-    public class RTree
+    public class RTree : IDisposable
     {
         private readonly object _lock = new object();
         private readonly List<Point3d> _points = new List<Point3d>();
@@ -27,6 +27,9 @@ namespace Rhino.Geometry
         private volatile KdTree _tree;
 
         public RTree() { }
+
+        /// <summary>Holds no native memory here, so there is nothing to release.</summary>
+        public void Dispose() { }
 
         /// <summary>Adds a point with its id. False for a non-finite point.</summary>
         public bool Insert(Point3d point, int elementId)
