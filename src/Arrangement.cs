@@ -319,7 +319,8 @@ namespace Talmeren
 
         /// <summary>
         /// Settings are re-added in lookup order, so each copy gets the next free index; the copy of
-        /// the root stays the root. Edges are then matched by index, which assumes the source's keys run 0..n-1 in enumeration order.
+        /// the root stays the root. Edges are then matched by index, which assumes the source's
+        /// keys run 0..n-1 in enumeration order.
         /// Copied edges keep Determined but are never marked Inverted.
         /// </summary>
         public Arrangement(Arrangement toCopy, bool copyVerticesOnly = false)
