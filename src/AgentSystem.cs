@@ -54,7 +54,7 @@ namespace Talmeren
 
             // Seen-area and seen-wall termination need the seen polygon, so vision tracking is
             // forced on whatever trackVision says.
-            if (Termination is SeenAreaTermination || Termination is SeenWallTerination)
+            if (Termination is SeenAreaTermination || Termination is SeenWallTermination)
             {
                 TrackVision = true;
             }

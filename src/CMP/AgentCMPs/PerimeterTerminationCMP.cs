@@ -51,7 +51,7 @@ namespace Talmeren.CMP.AgentCMPs
 
             // The fraction is passed on unchecked, so values at or below 0 make every agent
             // terminate at once.
-            var termination = new SeenWallTerination(fraction);
+            var termination = new SeenWallTermination(fraction);
 
             DA.SetData(0, termination);
         }

@@ -6,7 +6,7 @@ namespace Talmeren
     /// Termination class that terminates an agent when a fraction of the total perimeter is scanned by an agent.
     /// Please note that all perimeters include holes!
     /// </summary>
-    public class SeenWallTerination : Termination
+    public class SeenWallTermination : Termination
     {
         /// <summary>
         /// The fraction of total perimeter that, when reached, terminates the system.
@@ -17,7 +17,7 @@ namespace Talmeren
         /// Constructor of the class.
         /// </summary>
         /// <param name="fraction">Fraction of total inner perimeter to be reached for termination</param>
-        public SeenWallTerination(double fraction)
+        public SeenWallTermination(double fraction)
         {
             // Fraction is not range-checked. Values of 0 or below terminate immediately, and
             // values above 1 need more wall than the perimeter holds.
