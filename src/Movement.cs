@@ -72,9 +72,8 @@ namespace Talmeren
             {
                 // Builds a box around the bound, raised by 1 in Z, that limits the vertical
                 // threshold walls extruded below.
-                Polyline createThreshBound = new Polyline(system.Environment.Bound);
-                createThreshBound.Add(system.Environment.Bound.CenterPoint() + new Vector3d(0, 0, 1));
-                Polyline threshLimitPline = createThreshBound;
+                Polyline threshLimitPline = new Polyline(system.Environment.Bound);
+                threshLimitPline.Add(system.Environment.Bound.CenterPoint() + new Vector3d(0, 0, 1));
                 BoundingBox threshLimit = new BoundingBox(threshLimitPline);
                 // get boundary and polyline
                 foreach (Threshold thresh in tIso.Thresholds)
@@ -158,8 +157,7 @@ namespace Talmeren
             
             Vector3d toNewPos;
             Point3d newPos;
-            Point3d target1 = target.GetTargetPoint();
-            double d = target1.DistanceTo(agent.Pos);
+            double d = target.GetTargetPoint().DistanceTo(agent.Pos);
             // The tolerance makes the reach test stricter. With StepSize 1 and tol 0.01, a target
             // at distance 0.995 is not yet treated as reached.
             if (d < StepSize - system.Environment.LengthTol)
