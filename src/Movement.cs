@@ -98,7 +98,7 @@ namespace Talmeren
             {
                 // if it didn't get an intersection, try other means
                 Point3d robustPt;
-                Point3d robustDist;
+                Point3d robustClosestPt;
                 if (!Util.RobustMeshRay(
                     mesh,
                     target.GetTargetPoint(),
@@ -107,7 +107,7 @@ namespace Talmeren
                     system.LengthTolerance,
                     10,
                     10000.0,
-                    out robustDist,
+                    out robustClosestPt,
                     out robustPt))
                 {
                     throw new Exception("CastMovement failed: ray reached no environment obstacle");
