@@ -56,13 +56,13 @@ namespace Talmeren
 
             // With 50 units between scan points, a wall 500 long gives 10 divisions; walls shorter
             // than 200 still get the minimum of 4.
-            double distanceToTopPoint = 50; // spacing between scan points on the wall segments
+            double scanPointSpacing = 50; // spacing between scan points on the wall segments
             #region 0. split wall segments for scanning on
             foreach (var line in tIso.Isovist.WallSegments)
             {
                 // The count is at least 4, so even a very short wall gets at least two interior
                 // scan points.
-                int count = Math.Max(4, (int)Math.Round(line.Length / distanceToTopPoint));
+                int count = Math.Max(4, (int)Math.Round(line.Length / scanPointSpacing));
                 var length = line.Length / count;
                 // Both ends are skipped. With count 4 it adds the points at 1/4, 2/4 and 3/4 of
                 // the length.
