@@ -88,8 +88,7 @@ namespace Talmeren
                 obstaclesPaths.Add(clipperObstacle);
                 // The snapped polyline is kept rather than the input, for the same reason as
                 // Bound.
-                var debug = Util.ClipperPathToPolyline(clipperObstacle, PrecisionScaling);
-                Obstacles.Add(debug);
+                Obstacles.Add(Util.ClipperPathToPolyline(clipperObstacle, PrecisionScaling));
             }
 
             PolygonPaths.AddRange(obstaclesPaths);
@@ -537,9 +536,7 @@ namespace Talmeren
                 }
             }
 
-            Isovist isovist = new Isovist(origin, isoPointsLocal, PrecisionScaling, index);
-
-            return isovist;
+            return new Isovist(origin, isoPointsLocal, PrecisionScaling, index);
         }
 
         /// <summary>

@@ -52,8 +52,7 @@ namespace Talmeren
         /// </summary>
         public double GetWeight()
         {
-            double normalizedLength = 1 - (Radii.Length / OccludingEdge.Length);
-            return normalizedLength;
+            return 1 - (Radii.Length / OccludingEdge.Length);
         }
 
         /// <summary>

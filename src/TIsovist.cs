@@ -631,9 +631,7 @@ namespace Talmeren
 
             // Ranges from the direction count when evenly spread down toward lower values as the
             // directions bunch together.
-            double distributedness = sortedPlanes.Count - (sortedPlanes.Count - 1) * distributiveness;
-
-            this.Distributedness = distributedness;
+            this.Distributedness = sortedPlanes.Count - (sortedPlanes.Count - 1) * distributiveness;
         }
 
         private void AssignThresholdPower()

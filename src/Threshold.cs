@@ -76,8 +76,7 @@ namespace Talmeren
             var outerLine = new Line(leftInClosePoint, rightInClosePoint);
             // Potency compares the inner and outer cross lines across the opening: 1 minus inner
             // over outer, so an inner 1 to outer 4 gives 0.75.
-            var p = 1 - (innerLine.Length / outerLine.Length);
-            this.Potency = p;
+            this.Potency = 1 - (innerLine.Length / outerLine.Length);
             Intersection.LineLine(Line, new Line(origin, Bisector), out var a, out s);
             BisectorPoint = Line.PointAt(a);
         }
