@@ -728,7 +728,7 @@ namespace Talmeren
             List<Line> lines = new List<Line>();
             List<double> potencyList = new List<double>();
             List<int> doorXList = new List<int>();
-            int leastDoorXings = 0;
+            int maxDoorXings = 0;
             for (int i = 0; i < this.Isovist.IsoPoints.Count; i++)
             {
                 Point3d pt = this.Isovist.IsoPoints[i].Pos;
@@ -761,11 +761,11 @@ namespace Talmeren
                 potencyList.Add(potency);
                 doorXList.Add(doorXings);
 
-                // Despite its name, leastDoorXings holds the largest crossing count seen. Only
-                // axials with that count are kept.
-                if (doorXings > leastDoorXings)
+                // maxDoorXings holds the largest crossing count seen. Only axials with that count
+                // are kept.
+                if (doorXings > maxDoorXings)
                 {
-                    leastDoorXings = doorXings;
+                    maxDoorXings = doorXings;
                 }
             }
 
@@ -778,7 +778,7 @@ namespace Talmeren
             int index = 0;
             for (int i = 0; i < doorXList.Count; i++)
             {
-                if (doorXList[i] == leastDoorXings)
+                if (doorXList[i] == maxDoorXings)
                 {
                     maxAxials.Add(lines[i]);
                     maxDoorXList.Add(doorXList[i]);
