@@ -384,11 +384,11 @@ namespace Talmeren
             }
             else
             {
-                Threshold startPt = thresholdFirstOccIx.FirstOrDefault().Value;
-                Polyline crnt = new Polyline() { startPt.RightOccludingPt.Pos, startPt.LeftOccludingPt.Pos };
+                Threshold startThreshold = thresholdFirstOccIx.FirstOrDefault().Value;
+                Polyline crnt = new Polyline() { startThreshold.RightOccludingPt.Pos, startThreshold.LeftOccludingPt.Pos };
                 // Relies on each IsoPoint.Index matching its position in Isovist.IsoPoints,
                 // because the index is used to step through that list.
-                int it = startPt.LeftOccludingPt.Index + 1;
+                int it = startThreshold.LeftOccludingPt.Index + 1;
                 int cntr = 0;
                 bool success = false;
                 // Iso points run counter-clockwise, so a threshold's left point comes after its
@@ -400,7 +400,7 @@ namespace Talmeren
                 {
                     cntr++;
                     it = it % this.Isovist.IsoPoints.Count;
-                    if (it == startPt.RightOccludingPt.Index)
+                    if (it == startThreshold.RightOccludingPt.Index)
                     {
                         success = true;
                         break;
