@@ -46,18 +46,18 @@ namespace Talmeren.CMP.IsovistCMPs
 
             // The four out lists run in parallel, one entry per crossline; thresholdsCrossed is
             // not output.
-            List<Line> crosslines = tIso.GetCrosslines(out List<double> potenies, out List<double> depths, out List<int> numCrossed, out List<List<Threshold>> thresholdsCrossed);
+            List<Line> crosslines = tIso.GetCrosslines(out List<double> potencies, out List<double> depths, out List<int> numCrossed, out List<List<Threshold>> thresholdsCrossed);
             // With no crosslines, the number lists each get one 0 so the outputs show zero instead
             // of nothing; the crossline list stays empty.
             if (numCrossed.Count == 0)
             {
                 numCrossed.Add(0);
-                potenies.Add(0);
+                potencies.Add(0);
                 depths.Add(0);
             }
             DA.SetDataList(0, crosslines);
             DA.SetDataList(1, numCrossed);
-            DA.SetDataList(2, potenies);
+            DA.SetDataList(2, potencies);
             DA.SetDataList(3, depths);
         }
 
