@@ -391,7 +391,7 @@ namespace Talmeren
         /// Every other vertex of degree below 3 is removed, and each removed degree-2 vertex is
         /// bridged by one direct edge. BaseGraph itself is left unchanged.
         /// </summary>
-        public BidirectionalGraph<int, Edge<int>> CodensePaths()
+        public BidirectionalGraph<int, Edge<int>> CondensePaths()
         {
             // Create a copy of the BaseGraph to work with
             var graphCopy = new BidirectionalGraph<int, Edge<int>>();
