@@ -184,10 +184,10 @@ namespace Talmeren
 
                         if (!visited.Contains(edge.Target))
                         {
-                            int outDegreeTarget = BaseGraph.InDegree(edge.Target) + BaseGraph.OutDegree(edge.Target);
+                            int degreeTarget = BaseGraph.InDegree(edge.Target) + BaseGraph.OutDegree(edge.Target);
                             // Degree 0 cannot occur for a neighbour, so in effect this continues
                             // only through degree-2 vertices.
-                            if (outDegreeTarget <= 2 && outDegreeTarget != 1)
+                            if (degreeTarget <= 2 && degreeTarget != 1)
                             {
                                 stack.Push(edge.Target);
                             }
@@ -230,8 +230,8 @@ namespace Talmeren
                         DeterminedEdges.Add(edge);
                         if (!visited.Contains(edge.Source))
                         {
-                            int inDegreeSource = BaseGraph.InDegree(edge.Source) + BaseGraph.OutDegree(edge.Source);
-                            if (inDegreeSource <= 2 && inDegreeSource != 1)
+                            int degreeSource = BaseGraph.InDegree(edge.Source) + BaseGraph.OutDegree(edge.Source);
+                            if (degreeSource <= 2 && degreeSource != 1)
                             {
                                 stack.Push(edge.Source);
                             }
