@@ -810,9 +810,7 @@ namespace Talmeren
             foreach (var (sourceVertexID, targetVertexID) in ReachableVertexPairs)
             {
                 // Forces directed path from targetVertexID to sourceVertexID
-                var labelToLableRule = pathVars[(targetVertexID, sourceVertexID)];
-
-                solver.Add(labelToLableRule);
+                solver.Add(pathVars[(targetVertexID, sourceVertexID)]);
             }
 
         }
