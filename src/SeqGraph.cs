@@ -369,11 +369,10 @@ namespace Talmeren
             foreach (var node in geometryGraph.Nodes)
             {
                 var boundingBox = node.BoundingBox;
-                // This is the node centre, despite the name.
-                var bottomLeft = boundingBox.Center;
+                var center = boundingBox.Center;
 
                 if (node.UserData is int vertexID)
-                    verticesDictionary[vertexID] = new(bottomLeft.X, bottomLeft.Y, 0);
+                    verticesDictionary[vertexID] = new(center.X, center.Y, 0);
             }
 
             // Move the layout to origin
