@@ -460,7 +460,6 @@ namespace Talmeren
             // Group nodes by their computed rank (layer)
             foreach ( var byRank in VertexRanks.GroupBy(x => x.Value) )
             {
-                _ = byRank.Key; // Rank
                 // Find all MSAGL nodes that correspond to vertices on this layer
                 var nodesOnLayer = byRank.Select(x => nodeMap[x.Key]).ToArray();
 
