@@ -322,11 +322,11 @@ namespace Talmeren
 
         /// <summary>
         /// Returns the position on the part whose medial curve lies closest to pt. On a tie the
-        /// first part wins. An empty graph leaves neareast null, so the final call fails.
+        /// first part wins. An empty graph leaves nearest null, so the final call fails.
         /// </summary>
         public MAPosition CreateMAPosition(Point3d pt, string name = "NN")
         {
-            MAPart neareast = null;
+            MAPart nearest = null;
             double shortestDistance = double.MaxValue;
             foreach(int v in Graph.Vertices)
             {
@@ -338,10 +338,10 @@ namespace Talmeren
                 if (distance < shortestDistance)
                 {
                     shortestDistance = distance;
-                    neareast = part;
+                    nearest = part;
                 }
             }
-            return neareast.GetMAPosition(pt, name);
+            return nearest.GetMAPosition(pt, name);
         }
 
         /// <summary>
