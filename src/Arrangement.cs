@@ -1146,11 +1146,11 @@ namespace Talmeren
 
             // 1) Create polylines for each edge
             edgesPolylines = new List<Rhino.Geometry.Polyline>();
-            foreach (Microsoft.Msagl.Core.Layout.Edge callaggamst in geomGraph.Edges)
+            foreach (Microsoft.Msagl.Core.Layout.Edge msaglEdge in geomGraph.Edges)
             {
                 Rhino.Geometry.Polyline polyline = new Rhino.Geometry.Polyline();
 
-                ICurve iCurve = callaggamst.Curve;
+                ICurve iCurve = msaglEdge.Curve;
 
                 //If performed straight-line routing, some edges are encoded as LineSegments
                 if (iCurve is LineSegment lineSeg)
@@ -1158,17 +1158,17 @@ namespace Talmeren
                     polyline.Add(new Point3d(lineSeg.Start.X, lineSeg.Start.Y, 0));
                     polyline.Add(new Point3d(lineSeg.End.X, lineSeg.End.Y, 0));
                 }
-                else if (iCurve is Microsoft.Msagl.Core.Geometry.Curves.Curve iaintnocurve)
+                else if (iCurve is Microsoft.Msagl.Core.Geometry.Curves.Curve curve)
                 {
                     // Without a smoothed polyline, only the curve's two end points are used.
-                    if (callaggamst.EdgeGeometry.SmoothedPolyline == null)
+                    if (msaglEdge.EdgeGeometry.SmoothedPolyline == null)
                     {
-                        polyline.Add(new Point3d(iaintnocurve.Start.X, iaintnocurve.Start.Y, 0));
-                        polyline.Add(new Point3d(iaintnocurve.End.X, iaintnocurve.End.Y, 0));
+                        polyline.Add(new Point3d(curve.Start.X, curve.Start.Y, 0));
+                        polyline.Add(new Point3d(curve.End.X, curve.End.Y, 0));
                     }
                     else
                     {
-                        foreach (var point in callaggamst.EdgeGeometry.SmoothedPolyline)
+                        foreach (var point in msaglEdge.EdgeGeometry.SmoothedPolyline)
                         {
                             polyline.Add(new Point3d(point.X, point.Y, 0));
                         }
@@ -1178,18 +1178,18 @@ namespace Talmeren
                 
                 else
                 {
-                    throw new Exception($"Edge had unrecognized type: '{callaggamst.GetType()}'");
+                    throw new Exception($"Edge had unrecognized type: '{msaglEdge.GetType()}'");
                 }
 
                 edgesPolylines.Add(polyline);
             }
 
             // adjust edgesPolylines to align coordinates system
-            foreach (var callaggamst in edgesPolylines)
+            foreach (var polyline in edgesPolylines)
             {
-                for (int i = 0; i < callaggamst.Count; i++)
+                for (int i = 0; i < polyline.Count; i++)
                 {
-                    callaggamst[i] += moveVec;
+                    polyline[i] += moveVec;
                 }
             }
 
