@@ -223,12 +223,10 @@ namespace Talmeren
                         if (set.IsRoot)
                             has_root = true;
                         polys.Add(set.NTSPolygon);
-                        // in_edges collects the members' outgoing edges and out_edges their
-                        // incoming ones. The loops below use them under those names.
                         TryGetOutEdges(set, out IEnumerable<Sequester> set_edges);
-                        in_edges.AddRange(set_edges);
+                        out_edges.AddRange(set_edges);
                         TryGetInEdges(set, out IEnumerable<Sequester> edges_to_set);
-                        out_edges.AddRange(edges_to_set);
+                        in_edges.AddRange(edges_to_set);
 
                         // Removing a member reindexes every remaining setting, so indices read
                         // before this point may be stale.
@@ -251,13 +249,13 @@ namespace Talmeren
                     if (has_root) this.root = new_set;
 
                     // reconnect lost edges
-                    while (in_edges.Count != 0)
+                    while (out_edges.Count != 0)
                     {
-                        Sequester edge = in_edges.First();
+                        Sequester edge = out_edges.First();
                         // If target is in the component being absorbed, just discard this internal edge
                         if (strongly_settings.Value.Contains(edge.Target))
                         {
-                            in_edges.Remove(edge);
+                            out_edges.Remove(edge);
                             RemoveEdge(edge);
                         }
                         else
@@ -267,20 +265,20 @@ namespace Talmeren
                             if (found == null)
                                 AddEdge(new Sequester(new_set, edge.Target, false, false));
 
-                            in_edges.Remove(edge);
+                            out_edges.Remove(edge);
                         }
                     }
 
                     // This is the mirror of the loop above: incoming edges from outside settings
                     // are redirected to end at new_set.
-                    while (out_edges.Count != 0)
+                    while (in_edges.Count != 0)
                     {
-                        Sequester edge = out_edges.First();
+                        Sequester edge = in_edges.First();
 
                         // If source is in the component being absorbed, just discard this internal edge
                         if (strongly_settings.Value.Contains(edge.Source))
                         {
-                            out_edges.Remove(edge);
+                            in_edges.Remove(edge);
                             RemoveEdge(edge);
                         }
                         else
@@ -290,7 +288,7 @@ namespace Talmeren
                             if (found == null)
                                 AddEdge(new Sequester(edge.Source, new_set, false, false));
 
-                            out_edges.Remove(edge);
+                            in_edges.Remove(edge);
                         }
                     }
                 }
