@@ -153,10 +153,10 @@ namespace Talmeren
                     }
 
                     // look for already existing edges in the graph between the mentioned settings
-                    this.TryGetEdges(startSetting, endSetting, out IEnumerable<Sequester> subsetting);
+                    this.TryGetEdges(startSetting, endSetting, out IEnumerable<Sequester> existingEdges);
                     // A second line in the same direction between the same pair is rejected, so at
                     // most one edge runs each way.
-                    if (subsetting.Any())
+                    if (existingEdges.Any())
                     {
                         throw new Exception(
                             $"More than one line drawn between setting '{startSetting.Index}' and setting '{endSetting.Index}'");
@@ -165,8 +165,8 @@ namespace Talmeren
                     // A line in the opposite direction is allowed and only logged. The two edges
                     // form a two-setting cycle, which the strongly connected merge below folds
                     // into one setting.
-                    this.TryGetEdges(endSetting, startSetting, out IEnumerable<Sequester> invSubsetting);
-                    if (invSubsetting.Any())
+                    this.TryGetEdges(endSetting, startSetting, out IEnumerable<Sequester> oppositeEdges);
+                    if (oppositeEdges.Any())
                     {
                         Logs.Add($"Double edge found between {startSetting.Name} and '{endSetting.Name}'");
                     }
@@ -695,22 +695,22 @@ namespace Talmeren
         /// </summary>
         private bool IsDisconnected()
         {
-            UndirectedGraph<Setting, Sequester> qualGUI = new UndirectedGraph<Setting, Sequester>();
+            UndirectedGraph<Setting, Sequester> undirected = new UndirectedGraph<Setting, Sequester>();
             foreach (var vertex in Vertices)
             {
-                qualGUI.AddVertex(vertex);
+                undirected.AddVertex(vertex);
             }
 
             foreach (var edge in Edges)
             {
-                qualGUI.AddEdge(edge);
+                undirected.AddEdge(edge);
             }
 
-            ConnectedComponentsAlgorithm<Setting, Sequester> undirectedCCAlgoQualGUI =
-                new ConnectedComponentsAlgorithm<Setting, Sequester>(qualGUI);
-            undirectedCCAlgoQualGUI.Compute();
+            ConnectedComponentsAlgorithm<Setting, Sequester> components =
+                new ConnectedComponentsAlgorithm<Setting, Sequester>(undirected);
+            components.Compute();
 
-            return undirectedCCAlgoQualGUI.ComponentCount > 1;
+            return components.ComponentCount > 1;
         }
 
 
@@ -1046,9 +1046,9 @@ namespace Talmeren
                         selectedLevel = inEdges.Max(x => x.Source.Level);
                     }
 
-                    Sequester minObject = inEdges.First(x => x.Source.Level == selectedLevel);
+                    Sequester keptEdge = inEdges.First(x => x.Source.Level == selectedLevel);
                     List<Sequester> edgesToRemove = inEdges
-                        .Where(x => x != minObject)
+                        .Where(x => x != keptEdge)
                         .ToList<Sequester>();
                     removed.AddRange(edgesToRemove);
                 }
