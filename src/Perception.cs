@@ -741,7 +741,7 @@ namespace Talmeren
             var weights = GetStep;
             if (type == DistanceType.DiscreteSteps) weights = GetStep;
             else if (type == DistanceType.PhysicalDistance) weights = GetPhysicalDistance;
-            else if (type == DistanceType.InBetweenDistance) weights = GetPhysicalDistanceOfMinumumInBetweenCount;
+            else if (type == DistanceType.InBetweenDistance) weights = GetPhysicalDistanceOfMinimumInBetweenCount;
             DijkstraShortestPathAlgorithm<ISpace, SAccess> dijkstra = new DijkstraShortestPathAlgorithm<ISpace, SAccess>(this.SettingAccess, weights);
             
             double currExposure = 0;
@@ -946,10 +946,10 @@ namespace Talmeren
             else if (distanceType == DistanceType.PhysicalDistance)
                 weights = GetPhysicalDistance;
             else if (distanceType == DistanceType.InBetweenDistance)
-                weights = GetPhysicalDistanceOfMinumumInBetweenCount;
+                weights = GetPhysicalDistanceOfMinimumInBetweenCount;
 
             var sumDist = 0d;
-            var djikstraAlgo = new DijkstraShortestPathAlgorithm<ISpace, SAccess>(this.SettingAccess, weights);
+            var dijkstra = new DijkstraShortestPathAlgorithm<ISpace, SAccess>(this.SettingAccess, weights);
             foreach (var pair in visionPairs)
             {
                 double minDist = double.MaxValue;
@@ -957,12 +957,12 @@ namespace Talmeren
                 {
                     // Dijkstra reruns from each source for every target group. The group's
                     // distance is the smallest over all of those pairs.
-                    djikstraAlgo.Compute(src);
+                    dijkstra.Compute(src);
                     foreach (var trg in pair)
                     {
                         // If a target group is unreachable, its very large distance is added to
                         // sumDist unchanged, which dominates the mean.
-                        var dist = djikstraAlgo.GetDistance(trg);
+                        var dist = dijkstra.GetDistance(trg);
                         if (dist < minDist)
                         {
                             minDist = dist;
@@ -985,7 +985,7 @@ namespace Talmeren
         /// This weight relies on a real ShortestInBetweenLine, which only ComputeSettingAccess
         /// sets.
         /// </summary>
-        private static double GetPhysicalDistanceOfMinumumInBetweenCount(SAccess edge) => edge.ShortestInBetweenLine.Length;
+        private static double GetPhysicalDistanceOfMinimumInBetweenCount(SAccess edge) => edge.ShortestInBetweenLine.Length;
         #endregion
     }
 }
