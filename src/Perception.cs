@@ -54,12 +54,12 @@ namespace Talmeren
             SpaceMesh = spaceMesh;
             // Cell area comes from the first face alone, so the mesh must be a uniform grid of
             // quads. For example, edges of 0.5 and 0.5 give a CellArea of 0.25.
-            var area1 = SpaceMesh.Vertices[SpaceMesh.Faces.First().A];
-            var area2 = SpaceMesh.Vertices[SpaceMesh.Faces.First().B];
-            var area3 = SpaceMesh.Vertices[SpaceMesh.Faces.First().C];
+            var pointA = SpaceMesh.Vertices[SpaceMesh.Faces.First().A];
+            var pointB = SpaceMesh.Vertices[SpaceMesh.Faces.First().B];
+            var pointC = SpaceMesh.Vertices[SpaceMesh.Faces.First().C];
             // This is edge AB times edge BC, which equals the area only when the face is a
             // rectangle.
-            CellArea = area1.DistanceTo(area2) * area2.DistanceTo(area3);
+            CellArea = pointA.DistanceTo(pointB) * pointB.DistanceTo(pointC);
 
             #region ADD CELLS TO GRAPH
             var index = 0;
@@ -221,12 +221,12 @@ namespace Talmeren
 
                 for (int i = 0; i < edges.Count; i++)
                 {
-                    var edge = edges.GetConnectedFaces(i);
+                    var connectedFaces = edges.GetConnectedFaces(i);
                     // An edge that touches only one face lies on the outer rim of the space mesh,
                     // including the rim of any hole.
-                    if (edge.Length == 1) // Boundary edge has only one connected face
+                    if (connectedFaces.Length == 1) // Boundary edge has only one connected face
                     {
-                        boundaryFaceIndices.Add(edge[0]);
+                        boundaryFaceIndices.Add(connectedFaces[0]);
                     }
                 }
 
@@ -501,11 +501,11 @@ namespace Talmeren
             });
 
             // Merge into the graph sequentially
-            foreach (var kvp in visionEdges.Values)
+            foreach (var visionEdge in visionEdges.Values)
             {
                 // QuikGraph graphs are not thread-safe, so edges are added only after the parallel
                 // loop has finished.
-                SettingVision.AddEdge(kvp);
+                SettingVision.AddEdge(visionEdge);
             }
         }
         /// <summary>
@@ -533,8 +533,8 @@ namespace Talmeren
                             var p1 = cellA.Position;
                             var ray = cellB.Position - p1;
 
-                            var visionCount = Intersection.MeshRay(this.Environment.BarrierMesh, new Ray3d(p1, ray));
-                            if (visionCount < 0.0 || visionCount > 1.0)
+                            var distance = Intersection.MeshRay(this.Environment.BarrierMesh, new Ray3d(p1, ray));
+                            if (distance < 0.0 || distance > 1.0)
                             {
                                 visionLinesCount++;
                                 break;
