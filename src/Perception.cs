@@ -744,7 +744,7 @@ namespace Talmeren
             else if (type == DistanceType.InBetweenDistance) weights = GetPhysicalDistanceOfMinimumInBetweenCount;
             DijkstraShortestPathAlgorithm<ISpace, SAccess> dijkstra = new DijkstraShortestPathAlgorithm<ISpace, SAccess>(this.SettingAccess, weights);
             
-            double currExposure = 0;
+            double innerDistance = 0;
             // Dijkstra runs over the whole access graph, so the sum includes every reachable
             // setting, not only the cluster members.
             dijkstra.Compute(sett);
@@ -759,13 +759,13 @@ namespace Talmeren
                 if (item.Value > 999999)
                     continue;
 
-                currExposure += item.Value;
+                innerDistance += item.Value;
             }
             // The divisor is the number of sequestered members, not the number of distances that
             // were summed.
-            currExposure /= seq.Count;
+            innerDistance /= seq.Count;
 
-            return currExposure;
+            return innerDistance;
         }
 
         public double GetSystemExposure(Setting sett, bool asCluster)
@@ -892,7 +892,7 @@ namespace Talmeren
         public double GetSystemDistance(Setting sett, DistanceType distanceType, bool asCluster)
         {
             List<ISpace> sourceNodes = new List<ISpace>();
-            List<List<ISpace>> visionPairs = new List<List<ISpace>>();
+            List<List<ISpace>> targetGroups = new List<List<ISpace>>();
 
             if (asCluster)
             {
@@ -911,18 +911,18 @@ namespace Talmeren
 
                 foreach (var vert in this.SettingAccess.Vertices)
                 {
-                    var currPair = new List<ISpace>();
+                    var currGroup = new List<ISpace>();
                     var settSeq = Arrangement.GetSequestered((Setting)vert);
                     foreach (var item in settSeq)
                     {
                         if (!sourceNodes.Contains(item))
                         {
-                            currPair.Add(item);
+                            currGroup.Add(item);
                         }
                     }
 
-                    if (currPair.Count != 0)
-                        visionPairs.Add(currPair);
+                    if (currGroup.Count != 0)
+                        targetGroups.Add(currGroup);
                 }
             }
             else
@@ -931,11 +931,11 @@ namespace Talmeren
                 foreach (var item in this.SettingAccess.Vertices)
                 {
                     if (item != sett)
-                        visionPairs.Add(new List<ISpace>() { item });
+                        targetGroups.Add(new List<ISpace>() { item });
                 }
             }
 
-            if (visionPairs.Count == 0)
+            if (targetGroups.Count == 0)
             {
                 return -1;
             }
@@ -950,7 +950,7 @@ namespace Talmeren
 
             var sumDist = 0d;
             var dijkstra = new DijkstraShortestPathAlgorithm<ISpace, SAccess>(this.SettingAccess, weights);
-            foreach (var pair in visionPairs)
+            foreach (var targetGroup in targetGroups)
             {
                 double minDist = double.MaxValue;
                 foreach (var src in sourceNodes)
@@ -958,7 +958,7 @@ namespace Talmeren
                     // Dijkstra reruns from each source for every target group. The group's
                     // distance is the smallest over all of those pairs.
                     dijkstra.Compute(src);
-                    foreach (var trg in pair)
+                    foreach (var trg in targetGroup)
                     {
                         // If a target group is unreachable, its very large distance is added to
                         // sumDist unchanged, which dominates the mean.
@@ -975,7 +975,7 @@ namespace Talmeren
 
             // The result is the mean, over target groups, of the nearest distance from any source
             // member.
-            return sumDist /= visionPairs.Count;
+            return sumDist /= targetGroups.Count;
         }
 
         private static double GetSequesteringStep(Sequester edge) => 1.0;
