@@ -100,7 +100,7 @@ namespace Talmeren
         {
             // Step 1: Collect and preprocess
             var featureEntities = new List<Polyline>();
-            var clipperDoorPaths = new List<Polyline>();
+            var doorPolylines = new List<Polyline>();
             var separatorPolylines = new List<Polyline>();
 
             foreach (var unit in Units)
@@ -116,7 +116,7 @@ namespace Talmeren
                     // ignored.
                     if (entity.EntitySubtype == "DOOR" || entity.EntitySubtype == "ENTRANCE_DOOR")
                     {
-                        clipperDoorPaths.Add(entity.Boundary);
+                        doorPolylines.Add(entity.Boundary);
                     }
                 }
 
@@ -130,18 +130,18 @@ namespace Talmeren
             // Separators that lie close together are merged first, so that thin gaps between wall
             // pieces do not split the base outline.
             Paths64 separatorPaths = Util.MergeClosePolygons(rawSeparatorPaths, 0.01, scale  ,2);
-            Paths64 doorPaths = Util.PolylinesToClipperPaths(clipperDoorPaths, scale);
+            Paths64 doorPaths = Util.PolylinesToClipperPaths(doorPolylines, scale);
 
             // Step 2: Merge wall-like elements
-            Paths64 doorWallUnion = Clipper.Union(separatorPaths, FillRule.NonZero);
+            Paths64 separatorUnion = Clipper.Union(separatorPaths, FillRule.NonZero);
 
             // Step 3: Extract closed areas (bases)
-            Clipper64 clipperChannel = new Clipper64();
-            clipperChannel.AddSubject(doorWallUnion);
+            Clipper64 baseClipper = new Clipper64();
+            baseClipper.AddSubject(separatorUnion);
             PolyTree64 baseOutTree = new PolyTree64();
             // A union into a tree normalises the outlines so that each top-level node is an outer
             // contour.
-            clipperChannel.Execute(ClipType.Union, FillRule.NonZero, baseOutTree);
+            baseClipper.Execute(ClipType.Union, FillRule.NonZero, baseOutTree);
 
             Paths64 baseOutPaths = new Paths64();
             foreach (PolyPath64 node in baseOutTree)
@@ -171,7 +171,7 @@ namespace Talmeren
             }
 
             // Step 5: Subtract projections from base → walkable paths
-            Paths64 walkablePaths = Clipper.Difference(doorWallUnion, projectionPaths, FillRule.NonZero);
+            Paths64 walkablePaths = Clipper.Difference(separatorUnion, projectionPaths, FillRule.NonZero);
 
             Clipper64 finalClipper = new Clipper64();
             finalClipper.AddSubject(walkablePaths);
