@@ -71,8 +71,7 @@ namespace Talmeren
                 plinePts[i] = new Coordinate(pline[i].X, pline[i].Y);
             }
 
-            LinearRing LR = new(plinePts);
-            return LR;
+            return new LinearRing(plinePts);
         }
 
         public static Polygon PolylineToPolygon(Polyline pline)
@@ -533,8 +532,7 @@ namespace Talmeren
                 // through focus, has its centre equidistant from the focus and the directrix. That
                 // centre is a point on the parabola.
                 Circle cir = new Circle(dirPt, directrix.Direction, focus);
-                Point3d pt = new Point3d(cir.Center);
-                parabolaPoints.Add(pt);
+                parabolaPoints.Add(cir.Center);
             }
 
             // Fits a degree-2 curve through the sampled points at 0.01 tolerance.
@@ -871,9 +869,7 @@ namespace Talmeren
             var inflatedOutward = Clipper.InflatePaths(inputPolygons, maxGapDistance, JoinType.Miter, EndType.Polygon, miterLimit);
 
             // Then deflate inward to restore original geometry, bridging small gaps
-            var result = Clipper.InflatePaths(inflatedOutward, -maxGapDistance, JoinType.Miter, EndType.Polygon, miterLimit);
-
-            return result;
+            return Clipper.InflatePaths(inflatedOutward, -maxGapDistance, JoinType.Miter, EndType.Polygon, miterLimit);
         }
 
         #endregion
