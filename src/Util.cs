@@ -148,13 +148,13 @@ namespace Talmeren
 
         public static Polyline LinearRingToPolyline(LineString ring)
         {
-            List<Point3d> circlePolyline = new List<Point3d>();
+            List<Point3d> ringPoints = new List<Point3d>();
             foreach (var coord in ring.Coordinates)
             {
-                circlePolyline.Add(new Point3d(coord.X, coord.Y, 0));
+                ringPoints.Add(new Point3d(coord.X, coord.Y, 0));
             }
 
-            return new Polyline(circlePolyline);
+            return new Polyline(ringPoints);
         }
 
         public static Line LineStringToLine(LineString lineString)
