@@ -102,13 +102,15 @@ namespace Talmeren
                 else
                     targetExtendLine = new Line(agent.Pos, closerFarPt);
 
-                // A negative Fraction measures towards closerPt. With Fraction 0.5 and a 400 cm
-                // line, the target sits 200 cm from the agent.
-                double targetParam = targetExtendLine.Length * Math.Abs(Fraction);
+                // With a negative Fraction the length times Fraction is negative, so the point
+                // falls behind the agent, away from closerPt. With Fraction 0.5 and a 400 cm line,
+                // the target sits 200 cm from the agent.
+                double targetParam = targetExtendLine.Length * Fraction;
                 // Ends are pulled in by two tolerances so the target never lands exactly on the
                 // agent or on the boundary.
                 if (Fraction == 0) targetParam += systemAgent.Environment.LengthTol * 2;
-                else if (Fraction == 1 || Fraction == -1) targetParam -= systemAgent.Environment.LengthTol * 2;
+                else if (Fraction == 1) targetParam -= systemAgent.Environment.LengthTol * 2;
+                else if (Fraction == -1) targetParam += systemAgent.Environment.LengthTol * 2;
 
                 Point3d targetPt = targetExtendLine.PointAtLength(targetParam);
 

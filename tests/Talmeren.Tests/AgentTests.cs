@@ -126,13 +126,15 @@ namespace Talmeren.Tests
             () => Make(new ReachPersistenceCMP()),
             () => Make(new StepPersistenceCMP()),
             () => Make(new PoissonPersistenceCMP()),
+            // A negative Fraction puts the target behind the agent, still inside its isovist.
+            () => Make(new DiamSelectionCMP(), 1, 1, -0.5, 3),
         };
 
         [Theory]
         [InlineData(0, 0)] [InlineData(1, 0)] [InlineData(2, 0)] [InlineData(3, 0)] [InlineData(4, 0)] [InlineData(5, 0)]
         [InlineData(6, 2)] [InlineData(7, 2)] [InlineData(8, 2)]
         [InlineData(9, 3)] [InlineData(10, 3)] [InlineData(11, 3)]
-        [InlineData(12, 4)] [InlineData(13, 4)] [InlineData(14, 4)]
+        [InlineData(12, 4)] [InlineData(13, 4)] [InlineData(14, 4)] [InlineData(15, 0)]
         public void EachStrategyComponent_BatchRunsUpToTenIterations_InsideTheWalls(int strategy, int slot)
         {
             var inputs = new object[6];
